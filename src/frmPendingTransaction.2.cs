@@ -11,9 +11,7 @@ using System.Security.Cryptography;
 using RestSharp;
 using DevExpress.XtraEditors.Controls;
 using System.Reflection;
-using DevExpress.XtraSplashScreen;
 using System.Diagnostics;
-using DevExpress.XtraWaitForm;
 
 namespace QBNeedles
 {

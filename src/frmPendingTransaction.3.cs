@@ -243,8 +243,8 @@ namespace QBNeedles
                 notifyIcon1.Icon = null;
                 notifyIcon1.Visible = false;
                 // Closing this window ends the whole application rather than leaving it in the
-                // tray.
-                System.Windows.Forms.Application.Exit();
+                // tray. Application.Exit closes this window again, which must not call it once more.
+                if (e.CloseReason != CloseReason.ApplicationExitCall) System.Windows.Forms.Application.Exit();
             }
             catch (Exception)
             {

@@ -23,7 +23,7 @@ namespace QBNeedles.Needles
         /// </summary>
         public void CallAPI()
         {
-            var client = new RestClient("http://203.0.113.10:8801/Login");
+            var client = new RestClient(Common.NeedleApiBaseUrl + "Login");
             var request = new RestRequest(Method.POST);
             request.AddHeader("postman-token", "<postman-token>");
             request.AddHeader("cache-control", "no-cache");
