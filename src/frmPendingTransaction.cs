@@ -597,8 +597,8 @@ namespace QBNeedles
                         if (frm.ShowDialog() == DialogResult.OK)
                         {
                             lblFileName.Text = "Connected To : " + Common.Settings.QBCompanyName;
-                            // This path attaches the tick handler and starts the timer, but it
-                            // does not start the initial bgWorker load.
+                            // This path attaches the tick handler, starts the timer and starts
+                            // the initial bgWorker load, as a configured start does.
                             timer.Tick += timer_Tick;
                             if (Common.Settings.SyncTimeInterval > 0)
                             {
@@ -606,7 +606,7 @@ namespace QBNeedles
                                 timer.Enabled = true;
                                 timer.Start();
                             }
-                           
+                            bgWorker.RunWorkerAsync();
                         }
                         else
                         {

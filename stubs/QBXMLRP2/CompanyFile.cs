@@ -95,7 +95,7 @@ namespace QBXMLRP2Lib
             try
             {
                 foreach (string container in Containers.Values.Where(c => doc.Root.Element(c) == null))
-            {
+                {
                     doc.Root.Add(new XElement(container));
                 }
                 foreach (XElement id in doc.Descendants().Where(e => e.Name == "ListID" || e.Name == "TxnID" || e.Name == "TxnLineID"))
@@ -110,7 +110,10 @@ namespace QBXMLRP2Lib
                 {
                     Save();
                 }
-                lastWrite = File.GetLastWriteTimeUtc(path);
+                else
+                {
+                    lastWrite = File.GetLastWriteTimeUtc(path);
+                }
             }
             catch
             {
@@ -401,11 +404,10 @@ namespace QBXMLRP2Lib
         /// </summary>
         private static bool Matches(XElement r, XElement rq)
         {
-            List<string> ids = rq.Elements("ListID").Concat(rq.Elements("TxnID")).Select(e => e.Value).ToList();
-            if (ids.Count > 0)
+            XElement idFilter = rq.Elements().FirstOrDefault(e => e.Name == "ListID" || e.Name == "TxnID");
+            if (idFilter != null)
             {
-                // The project asks for checks and deposits by ListID too, so it matches a TxnID as well.
-                return ids.Contains((string)r.Element("ListID") ?? (string)r.Element("TxnID"));
+                return rq.Elements(idFilter.Name).Any(e => e.Value == (string)r.Element(idFilter.Name));
             }
             List<string> names = rq.Elements("FullName").Select(e => e.Value).ToList();
             if (names.Count > 0)
@@ -477,56 +479,88 @@ namespace QBXMLRP2Lib
             List<string> keep = rq.Elements("IncludeRetElement").Select(e => e.Value).ToList();
             if (keep.Count > 0)
             {
-                if (ret.Element("TxnID") != null)
-                {
-                    // GetCheckById and GetDepositById read ListID, Name and FullName from a transaction: they get
-                    // its TxnID and the FullName of its first reference (the bank or deposit-to account).
-                    string refName = (string)ret.Descendants("FullName").FirstOrDefault() ?? "";
-                    ret.Add(new XElement("ListID", (string)ret.Element("TxnID")), new XElement("Name", refName), new XElement("FullName", refName));
-                }
                 ret.Elements().Where(e => !keep.Contains(e.Name.LocalName)).Remove();
             }
             return ret;
         }
 
         /// <summary>
-        /// Fills in what hand-written records leave out. A record without TimeModified counts as changed now
-        /// (remove it after editing a record), and a CheckRet or DepositRet moved into DeletedTxns becomes a
-        /// TxnDeletedRet deleted now. Returns whether anything changed.
+        /// Applies the hand-edit rules to the company just read, against old (the company in memory, null at
+        /// first): completes records without TimeModified, marks records that differ from old modified now, and
+        /// turns checks and deposits moved into DeletedTxns, or gone since old, into TxnDeletedRets deleted now.
+        /// Returns whether anything changed.
         /// </summary>
-        private bool CompleteRecords()
+        private bool CompleteRecords(XDocument old)
         {
             bool changed = false;
-            foreach (XElement moved in doc.Root.Element("DeletedTxns").Elements().Where(e => e.Name != "TxnDeletedRet").ToList())
+            XElement deleted = doc.Root.Element("DeletedTxns");
+            foreach (XElement moved in deleted.Elements().Where(e => e.Name != "TxnDeletedRet").ToList())
             {
-                string type = moved.Name.LocalName.Replace("Ret", "");
-                moved.ReplaceWith(new XElement("TxnDeletedRet", new XElement("TxnDelType", type), moved.Element("TxnID"),
-                    moved.Element("TimeCreated"), new XElement("TimeDeleted", Now()), moved.Element("RefNumber")));
+                moved.ReplaceWith(Deleted(moved));
                 changed = true;
             }
             foreach (string kind in Containers.Keys.Where(k => k != "TxnDeleted"))
             {
                 string idName = IsTxn(kind) ? "TxnID" : "ListID";
-                foreach (XElement r in Records(kind).Where(r => r.Element("TimeModified") == null).ToList())
+                List<XElement> before = old == null ? new List<XElement>() : old.Root.Element(Containers[kind]).Elements(kind + "Ret").ToList();
+                foreach (XElement r in Records(kind).ToList())
                 {
-                    string stamp = Now();
-                    string id = (string)r.Element(idName) ?? NewId();
-                    string created = (string)r.Element("TimeCreated") ?? stamp;
-                    string sequence = NewEditSequence(r);
-                    r.Elements().Where(e => e.Name == idName || e.Name == "TimeCreated" || e.Name == "EditSequence").Remove();
-                    r.AddFirst(new XElement(idName, id), new XElement("TimeCreated", created), new XElement("TimeModified", stamp), new XElement("EditSequence", sequence));
-                    if (!IsTxn(kind) && r.Element("FullName") == null)
+                    XElement mine = before.FirstOrDefault(b => (string)b.Element(idName) == (string)r.Element(idName));
+                    if (r.Element("TimeModified") == null)
                     {
-                        SetName(kind, r);
+                        string stamp = Now();
+                        string id = (string)r.Element(idName) ?? NewId();
+                        string created = (string)r.Element("TimeCreated") ?? stamp;
+                        string sequence = NewEditSequence(mine ?? r);
+                        r.Elements().Where(e => e.Name == idName || e.Name == "TimeCreated" || e.Name == "EditSequence").Remove();
+                        r.AddFirst(new XElement(idName, id), new XElement("TimeCreated", created), new XElement("TimeModified", stamp), new XElement("EditSequence", sequence));
+                        if (!IsTxn(kind) && r.Element("FullName") == null)
+                        {
+                            SetName(kind, r);
+                        }
+                        if (!IsTxn(kind) && r.Element("IsActive") == null)
+                        {
+                            r.Add(new XElement("IsActive", "true"));
+                        }
+                        changed = true;
                     }
-                    if (!IsTxn(kind) && r.Element("IsActive") == null)
+                    else if (old != null && (mine == null || Content(mine) != Content(r)))
                     {
-                        r.Add(new XElement("IsActive", "true"));
+                        r.SetElementValue("TimeModified", Now());
+                        r.SetElementValue("EditSequence", NewEditSequence(mine ?? r));
+                        if (!IsTxn(kind))
+                        {
+                            SetName(kind, r);
+                        }
+                        changed = true;
                     }
+                }
+                foreach (XElement gone in before.Where(b => IsTxn(kind) && !Records(kind).Concat(deleted.Elements()).Any(r => (string)r.Element("TxnID") == (string)b.Element("TxnID"))).ToList())
+                {
+                    deleted.Add(Deleted(gone));
                     changed = true;
                 }
             }
             return changed;
+        }
+
+        /// <summary>
+        /// The TxnDeletedRet of a check or deposit deleted now.
+        /// </summary>
+        private static XElement Deleted(XElement txn)
+        {
+            return new XElement("TxnDeletedRet", new XElement("TxnDelType", txn.Name.LocalName.Replace("Ret", "")), txn.Element("TxnID"),
+                txn.Element("TimeCreated"), new XElement("TimeDeleted", Now()), txn.Element("RefNumber"));
+        }
+
+        /// <summary>
+        /// A record's content without TimeModified and EditSequence, to see whether a person edited it.
+        /// </summary>
+        private static string Content(XElement r)
+        {
+            XElement copy = new XElement(r);
+            copy.Elements().Where(e => e.Name == "TimeModified" || e.Name == "EditSequence").Remove();
+            return copy.ToString(SaveOptions.DisableFormatting);
         }
 
         /// <summary>
@@ -584,6 +618,7 @@ namespace QBXMLRP2Lib
         private void Save()
         {
             doc.Save(path);
+            lastWrite = File.GetLastWriteTimeUtc(path);
         }
     }
 }

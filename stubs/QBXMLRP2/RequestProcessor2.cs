@@ -52,7 +52,8 @@ namespace QBXMLRP2Lib
         }
 
         /// <summary>
-        /// Answers one qbXML request message with its qbXML response message.
+        /// Answers one qbXML request message with its qbXML response message, first rereading the company
+        /// file when it was edited since the stand-in last read or wrote it.
         /// </summary>
         public string ProcessRequest(string ticket, string inputRequest)
         {
