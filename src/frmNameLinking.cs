@@ -57,7 +57,7 @@ namespace QBNeedles
             try
             {
                 this.Cursor = Cursors.WaitCursor;
-                List<MdlParty> names = new Names().SearchProviders(Common.Settings.NEOSCompanyId, searchType, searchText) ?? new List<MdlParty>();
+                List<MdlParty> names = new Names().SearchProviders(Common.Settings.QBCompanyName, searchType, searchText) ?? new List<MdlParty>();
                 lvNames.BeginUpdate();
                 lvNames.Items.Clear();
                 foreach (MdlParty party in names)

@@ -141,6 +141,7 @@ namespace QBNeedles
                         {
                             var lstPayload2 = lstPayload.Where(st => st.CheckRequest.Payee.FullName == strPayeeName);
                             List<MdlQBExpenseLines> lstExpenseLines = new List<MdlQBExpenseLines>();
+                            List<MdlCheckPayload> lstKept = new List<MdlCheckPayload>();
                             string strTempCreditAccount = string.Empty;
                             string strTempPayeeName = string.Empty;
                             string strTempDebitAccount = string.Empty;
@@ -219,32 +220,34 @@ namespace QBNeedles
                                     CaseNumber = objPayload.CheckRequest.CaseNumber
                                 });
 
-
+                                lstKept.Add(objPayload);
                             }
 
                             double dblTotalAmount = lstExpenseLines.Sum(m => m.Amount);
 
-                            // In combined mode the first payload in the payee group supplies the
+                            // In combined mode the first kept payload in the payee group supplies the
                             // bank account and the check header. Its credit account may already
                             // have been replaced from the account links in the loop above, because
-                            // that loop writes the mapped value back onto the payload.
-                            string strAccountInfo = "Bank Account: '" + lstPayload2.ToList()[0].CreditAccountCode + "'";
+                            // that loop writes the mapped value back onto the payload. A group with
+                            // no kept payload is skipped, so its requests stay queued.
+                            if (lstKept.Count == 0) continue;
+                            string strAccountInfo = "Bank Account: '" + lstKept[0].CreditAccountCode + "'";
                             strAccountInfo = strAccountInfo + ", Amount: " + dblTotalAmount.ToString("###0.00");
-                            strAccountInfo = strAccountInfo + ", Payee: " + lstPayload2.ToList()[0].CheckRequest.Payee.FullName;
+                            strAccountInfo = strAccountInfo + ", Payee: " + lstKept[0].CheckRequest.Payee.FullName;
                             bgWorkerTimer.ReportProgress(0, strAccountInfo);
                             // One check is written for the whole payee group. The total shown is
                             // the sum of the lines that passed validation, so a group of three
                             // requests where one lacks a party shows only two lines and their sum.
-                            MdlValueExternalLink objQBExternalLink = objCheck.QBAddUpdateCheck(lstPayload2.ToList()[0], lstExpenseLines, "", bgWorkerTimer,0);
+                            MdlValueExternalLink objQBExternalLink = objCheck.QBAddUpdateCheck(lstKept[0], lstExpenseLines, "", bgWorkerTimer,0);
                             if (objQBExternalLink != null)
                             {
-                                // Every queued request in the group is linked to the same external
-                                // check and removed from the queue, including any skipped by the
-                                // validation above, because this walks the whole group and not the
-                                // kept lines.
-                                foreach (MdlCheckPayload check in lstPayload2)
+                                // Each kept request is linked, with its own payment, to the same
+                                // external check and removed from the queue; the requests skipped by
+                                // the validation above stay queued.
+                                foreach (MdlCheckPayload check in lstKept)
                                 {
-                                    objValueLinks.valueExternalLinks.Add(objQBExternalLink);
+                                    objValueLinks.valueExternalLinks.Add(new MdlValueExternalLink() { LinkType = objQBExternalLink.LinkType, EditSequenceKey = objQBExternalLink.EditSequenceKey, ValuePayment = Convert.ToString(check.CheckRequest.ValuePayment["Id"]),
+                                        ExternalObjectId = objQBExternalLink.ExternalObjectId, ExtProgramType = 1, ExtProgramId = objQBExternalLink.ExtProgramId, SyncStatus = objQBExternalLink.SyncStatus });
                                     idList.Add(check.Id);
                                     objItemsToUpdate.ItemsToUpdate.Add(new MdlItemsToUpdate()
                                     {

@@ -127,6 +127,9 @@ namespace DevExpress.XtraGrid.Views.Grid
         {
             // Binding again, rather than resetting, is what makes Mono's DataGridView map the columns.
             BuildColumns();
+            // A list that shrank below the current row must tell its binding first, or Mono throws.
+            if (value != null)
+                ((CurrencyManager)Grid.BindingContext[value]).Refresh();
             Grid.DataSource = null;
             Grid.DataSource = value;
         }

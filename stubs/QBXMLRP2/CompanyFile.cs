@@ -1,8 +1,8 @@
 // Stand-in for the QuickBooks company that QuickBooks' request processor talks to. The company is an XML file:
 // <Company Name="..."> holding <Accounts>, <Customers>, <Vendors>, <PaymentMethods>, <Checks>, <Deposits> and
 // <DeletedTxns>, each record stored in the shape of its qbXML *Ret element, so answering a query is mostly copying.
-// A person may edit the file while a session is open: before each request a file whose last-write time changed is
-// read again. A record whose content changed (TimeModified and EditSequence aside) is modified now; a CheckRet or
+// A person may edit the file, during a session or between two: before each request a file whose last-write time
+// changed is read again. A record whose content changed (TimeModified and EditSequence aside) is modified now; a CheckRet or
 // DepositRet removed, or moved into <DeletedTxns>, is deleted now; a record without TimeModified is completed as
 // new (ids, times, FullName, IsActive). So: void a check = Amount 0 (RefNumber VOID if wanted), rename a vendor =
 // change its Name, make it inactive = IsActive false, delete a check = remove its CheckRet.
@@ -76,13 +76,20 @@ namespace QBXMLRP2Lib
         private long lastId = 0x80000000;
 
         /// <summary>
+        /// The company of each file as this process last read or wrote it, so edits made between sessions count too.
+        /// </summary>
+        private static readonly Dictionary<string, XDocument> LastSeen = new Dictionary<string, XDocument>();
+
+        /// <summary>
         /// Loads the file, or starts an empty company named after it, and completes hand-written records.
         /// </summary>
         public CompanyFile(string path)
         {
-            this.path = path;
+            this.path = Path.GetFullPath(path);
             bool exists = File.Exists(path);
-            Load(exists ? XDocument.Load(path) : new XDocument(new XElement("Company", new XAttribute("Name", Path.GetFileNameWithoutExtension(path)))), null, !exists);
+            XDocument old;
+            LastSeen.TryGetValue(this.path, out old);
+            Load(exists ? XDocument.Load(path) : new XDocument(new XElement("Company", new XAttribute("Name", Path.GetFileNameWithoutExtension(path)))), old, !exists);
         }
 
         /// <summary>
@@ -114,6 +121,7 @@ namespace QBXMLRP2Lib
                 {
                     lastWrite = File.GetLastWriteTimeUtc(path);
                 }
+                LastSeen[path] = doc;
             }
             catch
             {
