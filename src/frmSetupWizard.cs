@@ -72,25 +72,9 @@ namespace QBNeedles
         /// </summary>
         private string GetCompanyName()
         {
-            XmlDocument inputXmlDoc = new XmlDocument();
-            inputXmlDoc.AppendChild(inputXmlDoc.CreateXmlDeclaration("1.0", Common.XMLEncoding, null));
-            inputXmlDoc.AppendChild(inputXmlDoc.CreateProcessingInstruction("qbxml", "version=\"" + Common.QuickBookVersion + "\""));
-            XmlElement qbXML = inputXmlDoc.CreateElement("QBXML");
-            inputXmlDoc.AppendChild(qbXML);
-            XmlElement qbXMLMsgsRq = inputXmlDoc.CreateElement("QBXMLMsgsRq");
-            qbXML.AppendChild(qbXMLMsgsRq);
-            qbXMLMsgsRq.SetAttribute("onError", "stopOnError");
-            qbXMLMsgsRq.AppendChild(inputXmlDoc.CreateElement("CompanyQueryRq"));
-
-            string qbResponse = QBConnection.ProcessRequest(inputXmlDoc.OuterXml);
-            XmlDocument outputXMLDoc = new XmlDocument();
-            outputXMLDoc.LoadXml(qbResponse);
-            XmlNode companyQueryRs = outputXMLDoc.SelectSingleNode("//CompanyQueryRs");
+            XmlNode companyQueryRs = QBConnection.Send(QBConnection.NewRequest("CompanyQueryRq"), "CompanyQueryRs");
             if (companyQueryRs == null)
                 return null;
-            XmlAttributeCollection outputAttrColl = companyQueryRs.Attributes;
-            Common.ApplicationLog(companyQueryRs.Name + " - " + outputAttrColl.GetNamedItem("statusCode").Value,
-                outputAttrColl.GetNamedItem("statusMessage").Value, outputAttrColl.GetNamedItem("statusSeverity").Value);
             XmlNode companyName = companyQueryRs.SelectSingleNode("./CompanyRet/CompanyName");
             return companyName == null ? null : companyName.InnerText;
         }

@@ -19,7 +19,7 @@ namespace QBNeedles.QuickBooks
         {
             try
             {
-                XmlDocument xmldoc = NewRequest("AccountAddRq");
+                XmlDocument xmldoc = QBConnection.NewRequest("AccountAddRq");
                 XmlElement accountAdd = xmldoc.CreateElement("AccountAdd");
                 xmldoc.GetElementsByTagName("AccountAddRq").Item(0).AppendChild(accountAdd);
                 accountAdd.AppendChild(MakeSimpleElem(xmldoc, "Name", Common.Truncate(name, 31)));
@@ -32,7 +32,7 @@ namespace QBNeedles.QuickBooks
                 }
                 accountAdd.AppendChild(MakeSimpleElem(xmldoc, "AccountType", accountType));
 
-                XmlNode responseNode = Send(xmldoc, "AccountAddRs");
+                XmlNode responseNode = QBConnection.Send(xmldoc, "AccountAddRs");
                 if (responseNode == null) return false;
                 int statusCode = Convert.ToInt32(responseNode.Attributes.GetNamedItem("statusCode").Value);
                 // 3140 here means the parent account does not exist: add it ("A:B" gives B under A), then
@@ -59,12 +59,12 @@ namespace QBNeedles.QuickBooks
         public List<string> GetAccountList(string accountType = "")
         {
             List<string> accounts = new List<string>();
-            XmlDocument xmldoc = NewRequest("AccountQueryRq");
+            XmlDocument xmldoc = QBConnection.NewRequest("AccountQueryRq");
             XmlNode accountQueryRq = xmldoc.GetElementsByTagName("AccountQueryRq").Item(0);
             if (!string.IsNullOrEmpty(accountType)) accountQueryRq.AppendChild(MakeSimpleElem(xmldoc, "AccountType", accountType));
             accountQueryRq.AppendChild(MakeSimpleElem(xmldoc, "IncludeRetElement", "FullName"));
 
-            XmlNode responseNode = Send(xmldoc, "AccountQueryRs");
+            XmlNode responseNode = QBConnection.Send(xmldoc, "AccountQueryRs");
             if (responseNode != null && Convert.ToInt32(responseNode.Attributes.GetNamedItem("statusCode").Value) >= 0)
             {
                 foreach (XmlNode node in responseNode.SelectNodes("./AccountRet/FullName"))
@@ -73,39 +73,6 @@ namespace QBNeedles.QuickBooks
                 }
             }
             return accounts;
-        }
-
-        /// <summary>
-        /// A qbXML message holding one empty request element.
-        /// </summary>
-        private XmlDocument NewRequest(string requestName)
-        {
-            XmlDocument xmldoc = new XmlDocument();
-            xmldoc.AppendChild(xmldoc.CreateXmlDeclaration("1.0", Common.XMLEncoding, null));
-            xmldoc.AppendChild(xmldoc.CreateProcessingInstruction("qbxml", "version=\"" + Common.QuickBookVersion + "\""));
-            XmlElement qbxml = xmldoc.CreateElement("QBXML");
-            xmldoc.AppendChild(qbxml);
-            XmlElement qbxmlmsgsrq = xmldoc.CreateElement("QBXMLMsgsRq");
-            qbxml.AppendChild(qbxmlmsgsrq);
-            qbxmlmsgsrq.SetAttribute("onError", "stopOnError");
-            qbxmlmsgsrq.AppendChild(xmldoc.CreateElement(requestName));
-            return xmldoc;
-        }
-
-        /// <summary>
-        /// Sends the request and returns its one response element (logged), or null.
-        /// </summary>
-        private XmlNode Send(XmlDocument xmldoc, string responseName)
-        {
-            XmlDocument responseXmlDoc = new XmlDocument();
-            responseXmlDoc.LoadXml(QBConnection.ProcessRequest(xmldoc.OuterXml));
-            XmlNodeList responseNodeList = responseXmlDoc.GetElementsByTagName(responseName);
-            if (responseNodeList.Count != 1) return null;
-            XmlNode responseNode = responseNodeList.Item(0);
-            XmlAttributeCollection rsAttributes = responseNode.Attributes;
-            Common.ApplicationLog(responseNode.Name + " - " + rsAttributes.GetNamedItem("statusCode").Value,
-                rsAttributes.GetNamedItem("statusMessage").Value, rsAttributes.GetNamedItem("statusSeverity").Value);
-            return responseNode;
         }
 
         private XmlElement MakeSimpleElem(XmlDocument doc, string tagName, string tagVal)

@@ -1,3 +1,4 @@
+using System.Xml;
 using QBXMLRP2Lib;
 
 namespace QBNeedles.QuickBooks
@@ -69,6 +70,37 @@ namespace QBNeedles.QuickBooks
                 if (processor == null) throw new System.InvalidOperationException("No QuickBooks session is open.");
                 return processor.ProcessRequest(ticket, requestXml);
             }
+        }
+
+        /// <summary> A qbXML message holding one empty request element.
+        /// </summary>
+        internal static XmlDocument NewRequest(string requestName)
+        {
+            XmlDocument xmldoc = new XmlDocument();
+            xmldoc.AppendChild(xmldoc.CreateXmlDeclaration("1.0", Common.XMLEncoding, null));
+            xmldoc.AppendChild(xmldoc.CreateProcessingInstruction("qbxml", "version=\"" + Common.QuickBookVersion + "\""));
+            XmlElement qbxml = xmldoc.CreateElement("QBXML");
+            xmldoc.AppendChild(qbxml);
+            XmlElement qbxmlmsgsrq = xmldoc.CreateElement("QBXMLMsgsRq");
+            qbxml.AppendChild(qbxmlmsgsrq);
+            qbxmlmsgsrq.SetAttribute("onError", "stopOnError");
+            qbxmlmsgsrq.AppendChild(xmldoc.CreateElement(requestName));
+            return xmldoc;
+        }
+
+        /// <summary> Sends the request and returns its one response element (logged), or null.
+        /// </summary>
+        internal static XmlNode Send(XmlDocument xmldoc, string responseName)
+        {
+            XmlDocument responseXmlDoc = new XmlDocument();
+            responseXmlDoc.LoadXml(ProcessRequest(xmldoc.OuterXml));
+            XmlNodeList responseNodeList = responseXmlDoc.GetElementsByTagName(responseName);
+            if (responseNodeList.Count != 1) return null;
+            XmlNode responseNode = responseNodeList.Item(0);
+            XmlAttributeCollection rsAttributes = responseNode.Attributes;
+            Common.ApplicationLog(responseNode.Name + " - " + rsAttributes.GetNamedItem("statusCode").Value,
+                rsAttributes.GetNamedItem("statusMessage").Value, rsAttributes.GetNamedItem("statusSeverity").Value);
+            return responseNode;
         }
     }
 }

@@ -20,7 +20,7 @@ namespace QBNeedles.QuickBooks
         public List<MdlQBEntity> SearchCustomer(string searchName)
         {
             List<MdlQBEntity> qbCustomers = new List<MdlQBEntity>();
-            XmlDocument inputXmlDoc = NewRequest("CustomerQueryRq");
+            XmlDocument inputXmlDoc = QBConnection.NewRequest("CustomerQueryRq");
             XmlNode custQueryRq = inputXmlDoc.GetElementsByTagName("CustomerQueryRq").Item(0);
             if (!string.IsNullOrEmpty((searchName ?? "").Trim()))
             {
@@ -34,7 +34,7 @@ namespace QBNeedles.QuickBooks
                 custQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", field));
             }
 
-            XmlNode custQueryRs = Send(inputXmlDoc, "CustomerQueryRs");
+            XmlNode custQueryRs = QBConnection.Send(inputXmlDoc, "CustomerQueryRs");
             if (custQueryRs != null && Convert.ToInt32(custQueryRs.Attributes.GetNamedItem("statusCode").Value) >= 0)
             {
                 foreach (XmlNode custRet in custQueryRs.SelectNodes("./CustomerRet"))
@@ -243,7 +243,7 @@ namespace QBNeedles.QuickBooks
                     if (existing.StatusCode == 0 && !string.IsNullOrEmpty(existing.QBRecordID)) sEditSequence = existing.EditSequence;
                 }
                 bool isEdit = sEditSequence != null;
-                XmlDocument inputXmlDoc = NewRequest(isEdit ? "CustomerModRq" : "CustomerAddRq");
+                XmlDocument inputXmlDoc = QBConnection.NewRequest(isEdit ? "CustomerModRq" : "CustomerAddRq");
                 XmlElement custAdd = inputXmlDoc.CreateElement(isEdit ? "CustomerMod" : "CustomerAdd");
                 inputXmlDoc.GetElementsByTagName(isEdit ? "CustomerModRq" : "CustomerAddRq").Item(0).AppendChild(custAdd);
                 if (isEdit)
@@ -293,7 +293,7 @@ namespace QBNeedles.QuickBooks
                     additionalElement.AppendChild(MakeSimpleElem(inputXmlDoc, "ContactValue", Common.Truncate(qbCustomer.Mobile, 200)));
                 }
 
-                XmlNode custAddRs = Send(inputXmlDoc, isEdit ? "CustomerModRs" : "CustomerAddRs");
+                XmlNode custAddRs = QBConnection.Send(inputXmlDoc, isEdit ? "CustomerModRs" : "CustomerAddRs");
                 if (custAddRs != null)
                 {
                     customerResponse.StatusCode = Convert.ToInt32(custAddRs.Attributes.GetNamedItem("statusCode").Value);
@@ -334,7 +334,7 @@ namespace QBNeedles.QuickBooks
                 Names objNames = new Names();
                 do
                 {
-                    XmlDocument inputXmlDoc = NewRequest("CustomerQueryRq");
+                    XmlDocument inputXmlDoc = QBConnection.NewRequest("CustomerQueryRq");
                     XmlElement custQueryRq = (XmlElement)inputXmlDoc.GetElementsByTagName("CustomerQueryRq").Item(0);
                     custQueryRq.SetAttribute("requestID", "1");
                     custQueryRq.SetAttribute("iterator", iterator);
@@ -344,7 +344,7 @@ namespace QBNeedles.QuickBooks
                     custQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "FromModifiedDate", strLastRun));
 
                     iteratorRemainingCount = "0";
-                    XmlNode custQueryRs = Send(inputXmlDoc, "CustomerQueryRs");
+                    XmlNode custQueryRs = QBConnection.Send(inputXmlDoc, "CustomerQueryRs");
                     if (custQueryRs == null || Convert.ToInt32(custQueryRs.Attributes.GetNamedItem("statusCode").Value) < 0) break;
                     XmlAttributeCollection outputAttrColl = custQueryRs.Attributes;
                     iteratorRemainingCount = (outputAttrColl.GetNamedItem("iteratorRemainingCount") == null) ? "0" : outputAttrColl.GetNamedItem("iteratorRemainingCount").Value;
@@ -518,14 +518,14 @@ namespace QBNeedles.QuickBooks
             QBAPIResponse qbCustomer = new QBAPIResponse();
             try
             {
-                XmlDocument inputXmlDoc = NewRequest("CustomerQueryRq");
+                XmlDocument inputXmlDoc = QBConnection.NewRequest("CustomerQueryRq");
                 XmlNode custQueryRq = inputXmlDoc.GetElementsByTagName("CustomerQueryRq").Item(0);
                 custQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, filter, value));
                 foreach (string field in new[] { "ListID", "EditSequence", "Name", "FullName" })
                 {
                     custQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", field));
                 }
-                XmlNode custQueryRs = Send(inputXmlDoc, "CustomerQueryRs");
+                XmlNode custQueryRs = QBConnection.Send(inputXmlDoc, "CustomerQueryRs");
                 if (custQueryRs != null)
                 {
                     qbCustomer.StatusCode = Convert.ToInt32(custQueryRs.Attributes.GetNamedItem("statusCode").Value);
@@ -547,39 +547,6 @@ namespace QBNeedles.QuickBooks
                 qbCustomer.StatusMessage = err.Message;
             }
             return qbCustomer;
-        }
-
-        /// <summary>
-        /// A qbXML message holding one empty request element.
-        /// </summary>
-        private XmlDocument NewRequest(string requestName)
-        {
-            XmlDocument inputXmlDoc = new XmlDocument();
-            inputXmlDoc.AppendChild(inputXmlDoc.CreateXmlDeclaration("1.0", Common.XMLEncoding, null));
-            inputXmlDoc.AppendChild(inputXmlDoc.CreateProcessingInstruction("qbxml", "version=\"" + Common.QuickBookVersion + "\""));
-            XmlElement qbXML = inputXmlDoc.CreateElement("QBXML");
-            inputXmlDoc.AppendChild(qbXML);
-            XmlElement qbXMLMsgsRq = inputXmlDoc.CreateElement("QBXMLMsgsRq");
-            qbXML.AppendChild(qbXMLMsgsRq);
-            qbXMLMsgsRq.SetAttribute("onError", "stopOnError");
-            qbXMLMsgsRq.AppendChild(inputXmlDoc.CreateElement(requestName));
-            return inputXmlDoc;
-        }
-
-        /// <summary>
-        /// Sends the request and returns its one response element (logged), or null.
-        /// </summary>
-        private XmlNode Send(XmlDocument inputXmlDoc, string responseName)
-        {
-            XmlDocument outputXMLDoc = new XmlDocument();
-            outputXMLDoc.LoadXml(QBConnection.ProcessRequest(inputXmlDoc.OuterXml));
-            XmlNodeList responseList = outputXMLDoc.GetElementsByTagName(responseName);
-            if (responseList.Count != 1) return null;
-            XmlNode response = responseList.Item(0);
-            XmlAttributeCollection outputAttrColl = response.Attributes;
-            Common.ApplicationLog(response.Name + " - " + outputAttrColl.GetNamedItem("statusCode").Value,
-                outputAttrColl.GetNamedItem("statusMessage").Value, outputAttrColl.GetNamedItem("statusSeverity").Value);
-            return response;
         }
 
         /// <summary>

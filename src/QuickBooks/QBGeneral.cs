@@ -15,18 +15,9 @@ namespace QBNeedles.QuickBooks
         {
             try
             {
-                XmlDocument xmldoc = new XmlDocument();
-                xmldoc.AppendChild(xmldoc.CreateXmlDeclaration("1.0", Common.XMLEncoding, null));
-                xmldoc.AppendChild(xmldoc.CreateProcessingInstruction("qbxml", "version=\"" + Common.QuickBookVersion + "\""));
-                XmlElement qbxml = xmldoc.CreateElement("QBXML");
-                xmldoc.AppendChild(qbxml);
-                XmlElement qbxmlmsgsrq = xmldoc.CreateElement("QBXMLMsgsRq");
-                qbxml.AppendChild(qbxmlmsgsrq);
-                qbxmlmsgsrq.SetAttribute("onError", "stopOnError");
-                XmlElement paymentMethodAddRq = xmldoc.CreateElement("PaymentMethodAddRq");
-                qbxmlmsgsrq.AppendChild(paymentMethodAddRq);
+                XmlDocument xmldoc = QBConnection.NewRequest("PaymentMethodAddRq");
                 XmlElement paymentMethodAdd = xmldoc.CreateElement("PaymentMethodAdd");
-                paymentMethodAddRq.AppendChild(paymentMethodAdd);
+                xmldoc.GetElementsByTagName("PaymentMethodAddRq").Item(0).AppendChild(paymentMethodAdd);
                 XmlElement nameElem = xmldoc.CreateElement("Name");
                 nameElem.InnerText = Common.Truncate(name, 31);
                 paymentMethodAdd.AppendChild(nameElem);
@@ -34,16 +25,8 @@ namespace QBNeedles.QuickBooks
                 isActive.InnerText = "1";
                 paymentMethodAdd.AppendChild(isActive);
 
-                XmlDocument responseXmlDoc = new XmlDocument();
-                responseXmlDoc.LoadXml(QBConnection.ProcessRequest(xmldoc.OuterXml));
-                XmlNodeList responseNodeList = responseXmlDoc.GetElementsByTagName("PaymentMethodAddRs");
-                if (responseNodeList.Count == 1)
-                {
-                    XmlAttributeCollection rsAttributes = responseNodeList.Item(0).Attributes;
-                    string statusCode = rsAttributes.GetNamedItem("statusCode").Value;
-                    Common.ApplicationLog("PaymentMethodAddRs - " + statusCode, rsAttributes.GetNamedItem("statusMessage").Value, rsAttributes.GetNamedItem("statusSeverity").Value);
-                    return statusCode == "0";
-                }
+                XmlNode responseNode = QBConnection.Send(xmldoc, "PaymentMethodAddRs");
+                return responseNode != null && responseNode.Attributes.GetNamedItem("statusCode").Value == "0";
             }
             catch (Exception ex)
             {
