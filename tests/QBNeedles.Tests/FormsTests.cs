@@ -60,7 +60,6 @@ namespace QBNeedles.Tests
         [Fact]
         public void NameLinkingFindsNamesByNameAndByCaseWithTheirLinks()
         {
-            Common.Settings.NEOSCompanyId = "1";
             frmNameLinking form = OpenNameLinking();
             Search(form, 0, "Chen");
             Assert.Equal(new[] { "Chen, Emily R|Vendor|80000001-1700000001" }, Listed(form, "lvNames"));
@@ -155,6 +154,49 @@ namespace QBNeedles.Tests
             Assert.True(Main.Visible);
             Assert.True(Common.NeedleApiUser.IsAuthenticated);
             Assert.Equal("7", Of(SavedSettings(), "NEOSCompanyId"));
+        }
+
+        [Fact]
+        public void TheSignInWindowKeepsARefusedUserAndOpensTheMainWindowForTheSeedUser()
+        {
+            Common.NeedleApiUser = new MdlLogin();
+            frmLogin login = new frmLogin();
+            disposables.Add(login);
+            login.Show();
+            Field<TextBox>(login, "txtUserName").Text = "demo";
+            Field<TextBox>(login, "txtPassword").Text = "wrong";
+            AnswerMessage(DialogResult.OK);
+            Click(login, "btnSignIn");
+            Assert.Equal(new[] { "User and/or password are incorrect" }, Messages);
+            Assert.True(login.Visible);
+            Assert.Empty(Application.OpenForms.OfType<frmPendingTransaction>());
+
+            Field<TextBox>(login, "txtPassword").Text = "demo123";
+            Click(login, "btnSignIn");
+            Main = Application.OpenForms.OfType<frmPendingTransaction>().Single();
+            Pump(() => Label("lblCheckTotal") == "Showing record No. : 1 to 6");
+            Assert.False(login.Visible);
+            Assert.True(Main.Visible);
+            Assert.Equal("1001", Common.NeedleApiUser.UserId);
+            Assert.Equal(6, Rows<MdlCheckView>("lstChecks").Count);
+        }
+
+        [Fact]
+        public void OnFirstRunTheSetupWizardSavesTheCompanyFileAndTheChecksLoad()
+        {
+            Common.Settings = MdlSettings.Load();
+            Main = new frmPendingTransaction();
+            Answer<frmSetupWizard>(f =>
+            {
+                Field<TextBox>(f, "txtFile").Text = CompanyFile;
+                Click(f, "btnFinish");
+            });
+            RunWorker("bgWorker", Main.Show);
+
+            Assert.Equal(CompanyFile + "|Demo Law Firm|True", Of(SavedSettings(), "QuickBooksFile", "QBCompanyName", "QBSetupWizard"));
+            Assert.Equal("Connected To : Demo Law Firm", Label("lblFileName"));
+            Assert.Same(Rows<MdlCheckView>("lstChecks"), Field<DevExpress.XtraGrid.GridControl>(Main, "grdChecks").DataSource);
+            Assert.Equal(6, Rows<MdlCheckView>("lstChecks").Count);
         }
 
         private frmNameLinking OpenNameLinking()

@@ -334,6 +334,22 @@ namespace QBNeedles.Tests
         }
 
         [Fact]
+        public void ACheckDeletedInQuickBooksReachesItsPaymentOnTheNextSync()
+        {
+            OpenMain();
+            ClickCell("grdChecks", 1, "IsSelected");
+            AnswerMessage(DialogResult.OK);
+            Post();
+            string txnId = (string)ApiList("ValueLinks").Single()["ExternalObjectId"];
+            EditCompany(c => c.Descendants("CheckRet").Single(r => (string)r.Element("TxnID") == txnId).Remove());
+            SyncNow();
+
+            var deleted = ApiRecord("Payments", "vp2");
+            Assert.Equal(new object[] { 0.0, "DELETED", true }, new object[] { (double)deleted["Amount"], (string)deleted["CheckNumber"], (bool)deleted["IsDeleted"] });
+            Assert.False((bool)ApiRecord("Payments", "vp1")["IsDeleted"]);
+        }
+
+        [Fact]
         public void SyncWithCombinedPayeeLinksEachPaymentToItsPayeesCheck()
         {
             Common.Settings.AutuSyncChecks = Common.Settings.QBTransactionCombinePayee = true;
