@@ -19,11 +19,11 @@ namespace QBNeedles.Tests
         [Fact]
         public void NameQueueOfACompanyWalksEveryPageWithTheCompanysLinks()
         {
-            lock (Api.Data)
+            EditApi(d =>
             {
                 for (int i = 0; i < 55; i++)
-                    ((JArray)Api.Data["NameQueue"]).Add(new JObject(new JProperty("Id", "x" + i), new JProperty("NameId", "n5"), new JProperty("CaseId", JValue.CreateNull())));
-            }
+                    ((JArray)d["NameQueue"]).Add(new JObject(new JProperty("Id", "x" + i), new JProperty("NameId", "n5"), new JProperty("CaseId", JValue.CreateNull())));
+            });
 
             List<MdlNameQueuePayload> all = names.GetNameQueue("Demo Law Firm", Worker);
 

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using Newtonsoft.Json.Linq;
@@ -99,18 +98,6 @@ namespace QBNeedles.Tests
         private static XElement Record(XDocument company, string kind, string id)
         {
             return company.Descendants(kind + "Ret").Single(r => (string)r.Element("ListID") == id);
-        }
-
-        /// <summary>
-        /// Changes the company file as a person would, then lets QuickBooks (the stand-in) read it.
-        /// </summary>
-        private void EditCompany(Action<XDocument> edit)
-        {
-            XDocument company = XDocument.Load(CompanyFile);
-            edit(company);
-            company.Save(CompanyFile);
-            File.SetLastWriteTimeUtc(CompanyFile, File.GetLastWriteTimeUtc(CompanyFile).AddSeconds(2));
-            QBConnection.ProcessRequest("<?xml version=\"1.0\"?><?qbxml version=\"13.0\"?><QBXML><QBXMLMsgsRq onError=\"stopOnError\"><CompanyQueryRq /></QBXMLMsgsRq></QBXML>");
         }
 
         #endregion

@@ -79,6 +79,25 @@ namespace QBNeedles.Tests
             return ApiList(list).Single(r => (string)r["Id"] == id);
         }
 
+        /// <summary> Changes the company file as a person using QuickBooks would; the stand-in reads it again. </summary>
+        protected void EditCompany(Action<XDocument> edit)
+        {
+            XDocument doc = XDocument.Load(CompanyFile);
+            edit(doc);
+            DateTime written = File.GetLastWriteTimeUtc(CompanyFile);
+            doc.Save(CompanyFile);
+            File.SetLastWriteTimeUtc(CompanyFile, written.AddSeconds(2));
+        }
+
+        /// <summary> Changes the web service's data, as its own users would. </summary>
+        protected void EditApi(Action<JObject> edit)
+        {
+            lock (Api.Data)
+            {
+                edit(Api.Data);
+            }
+        }
+
         /// <summary> Runs a private or public method of the program's classes, as its own handlers do. </summary>
         protected static object Call(object target, string method, params object[] args)
         {

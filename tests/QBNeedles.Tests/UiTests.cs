@@ -188,25 +188,6 @@ namespace QBNeedles.Tests
             typeof(DataGridView).GetMethod("OnCellClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(view, new object[] { new DataGridViewCellEventArgs(col.Index, row) });
         }
 
-        /// <summary> Changes the company file as a person using QuickBooks would; the stand-in reads it again. </summary>
-        protected void EditCompany(Action<XDocument> edit)
-        {
-            XDocument doc = XDocument.Load(CompanyFile);
-            edit(doc);
-            DateTime written = File.GetLastWriteTimeUtc(CompanyFile);
-            doc.Save(CompanyFile);
-            File.SetLastWriteTimeUtc(CompanyFile, written.AddSeconds(2));
-        }
-
-        /// <summary> Changes the web service's data, as its own users would. </summary>
-        protected void EditApi(Action<Newtonsoft.Json.Linq.JObject> edit)
-        {
-            lock (Api.Data)
-            {
-                edit(Api.Data);
-            }
-        }
-
         protected Newtonsoft.Json.Linq.JObject SavedSettings()
         {
             return Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(AppSettings<MdlSettings>.FilePath));
