@@ -30,11 +30,11 @@ namespace QBNeedles.Needles
 
                 do
                 {
-                    // searchType and search go into the path without encoding, so spaces or
-                    // slashes in search change the URL.
-                    string apiPath = "/Quickbooks/search/" + searchType + "/" + search + "?pageIndex=" + startPage.ToString() + "&pageSize=" + pageSize.ToString();
+                    // search is escaped, so spaces, slashes, "&", "?" or "#" in it stay part of
+                    // the searched text.
+                    string apiPath = "/Quickbooks/search/" + searchType + "/" + Uri.EscapeDataString(search) + "?pageIndex=" + startPage.ToString() + "&pageSize=" + pageSize.ToString();
                     if (!string.IsNullOrEmpty(companyId))
-                        apiPath = "/Quickbooks/search/" + searchType + "/" + search + "?companyid=" + System.Web.HttpUtility.UrlEncode(companyId)
+                        apiPath = "/Quickbooks/search/" + searchType + "/" + Uri.EscapeDataString(search) + "?companyid=" + System.Web.HttpUtility.UrlEncode(companyId)
                             + "&pageIndex=" + startPage.ToString() + "&pageSize=" + pageSize.ToString();
 
                     var returnedData = NeedleRestAPI.Get(apiPath, Common.NeedleApiUser.AccessToken);

@@ -41,9 +41,9 @@ namespace QBNeedles.Needles
 
             //request body
             string apiPath = "/Login";
-            // User and password are spliced into the JSON text unescaped, so a quote or backslash
-            // in either changes the body's structure.
-            string bodyContent = "{\r\n  \"Username\": \"" + strUser + "\",\r\n  \"Password\": \"" + strPassword + "\"\r\n}";
+            // User and password go into the JSON text as escaped JSON strings, so a quote or
+            // backslash in either stays part of the value.
+            string bodyContent = "{\r\n  \"Username\": " + JsonConvert.ToString(strUser) + ",\r\n  \"Password\": " + JsonConvert.ToString(strPassword) + "\r\n}";
             NeedleAPIResponse response = NeedleRestAPI.Post(apiPath, "", bodyContent);
             if (response.StatusCode == HttpStatusCode.OK)
             {
@@ -62,9 +62,9 @@ namespace QBNeedles.Needles
             MdlLogin mdlOut = new MdlLogin();
 
             string apiPath = "users/signin";
-            // The credentials are wrapped in a key/secret text and Base64 encoded; the same value
-            // is stored in Token on the result.
-            string sToken = Common.Base64Encode("{key:\"" + strUser + "\", secret:\"" + strPassword + "\"}");
+            // The credentials are wrapped, as escaped JSON strings, in a key/secret text and Base64
+            // encoded; the same value is stored in Token on the result.
+            string sToken = Common.Base64Encode("{key:" + JsonConvert.ToString(strUser) + ", secret:" + JsonConvert.ToString(strPassword) + "}");
             // A missing ClientKey registry value is sent as an empty string rather than failing.
             string clientKey = System.Windows.Forms.Application.UserAppDataRegistry.GetValue("ClientKey") == null ? "" : System.Windows.Forms.Application.UserAppDataRegistry.GetValue("ClientKey").ToString();
             string bodyContent = @"{""token"": """ + sToken + @""",""companyId"": """ + strCompanyId + @""", ""clientkey"":""" + clientKey + @""", ""IntegrationId"":""" + Common.IntegrationId + @""" }";

@@ -11,7 +11,6 @@ using System.Linq;
 using System.Net;
 using System.Security.Claims;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Threading;
 
 namespace NeedlesApi
@@ -94,7 +93,9 @@ namespace NeedlesApi
                 string text;
                 using (var reader = new StreamReader(context.Request.InputStream, context.Request.ContentEncoding))
                     text = reader.ReadToEnd();
-                string[] path = context.Request.Url.AbsolutePath.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries)
+                // The raw path, as sent and up to a "?" or "#": Mono's Request.Url unescapes it first, so an escaped
+                // "#" or "?" would cut it there.
+                string[] path = context.Request.RawUrl.Split('?', '#')[0].Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries)
                     .Select(s => Uri.UnescapeDataString(s)).ToArray();
                 lock (Data)
                     body = Route(context.Request.HttpMethod.ToUpperInvariant(), path, context.Request.QueryString, text, context.Request.Headers["authorization"]);
@@ -155,22 +156,22 @@ namespace NeedlesApi
         #region Sign-in and tokens
 
         /// <summary>
-        /// POST users/signin: the token is Base64 of {key:"user", secret:"password"} (not strict
-        /// JSON). A refused password still answers 200, with metadata status "401".
+        /// POST users/signin: the token is Base64 of {key:"user", secret:"password"} (JSON strings
+        /// under unquoted names). A refused password, or a token that doesn't read, still answers
+        /// 200, with metadata status "401".
         /// </summary>
         JToken SignIn(string body)
         {
             JObject rq = JObject.Parse(body);
-            string decoded = "";
+            JObject credentials = null;
             try
             {
-                decoded = Encoding.UTF8.GetString(Convert.FromBase64String(Str(rq, "token")));
+                credentials = JObject.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(Str(rq, "token"))));
             }
-            catch (FormatException)
+            catch (Exception ex) when (ex is FormatException || ex is JsonException)
             {
             }
-            Match m = Regex.Match(decoded, @"key\s*:\s*""(?<u>.*?)""\s*,\s*secret\s*:\s*""(?<p>.*)""\s*}\s*$", RegexOptions.Singleline);
-            JObject found = m.Success ? FindUser(m.Groups["u"].Value, m.Groups["p"].Value) : null;
+            JObject found = credentials != null ? FindUser(Str(credentials, "key"), Str(credentials, "secret")) : null;
             if (found == null)
             {
                 return new JObject(

@@ -66,6 +66,10 @@ namespace QBNeedles.Tests
 
             Search(form, 1, "1002");
             Assert.Equal(new[] { "Smith, Robert|Customer|80000002-1700000002" }, Listed(form, "lvNames"));
+
+            EditApi(d => { d["Cases"][1]["CaseNumber"] = "BC #1002"; d["Cases"][2]["CaseNumber"] = "BC #1003"; });
+            Search(form, 1, "BC #1003");
+            Assert.Equal(new[] { "Garcia, Maria||" }, Listed(form, "lvNames"));
         }
 
         [Fact]

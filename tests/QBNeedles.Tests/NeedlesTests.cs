@@ -34,6 +34,20 @@ namespace QBNeedles.Tests
 
         #endregion
 
+        #region Sign-in
+
+        [Fact]
+        public void SignInAndLoginTakeAPasswordWithAQuoteAndABackslash()
+        {
+            const string password = "de\"mo\\123";
+            EditApi(d => d["Users"][0]["Password"] = password);
+
+            Assert.True(NeedleRestAPI.APISignIn("demo", password, "1").IsAuthenticated);
+            Assert.Equal("1001", NeedleRestAPI.GetLogin("demo", password).UserId);
+        }
+
+        #endregion
+
         #region Calls no screen makes
 
         [Fact]
