@@ -44,12 +44,11 @@ namespace QBNeedles.QuickBooks
                 XmlElement checkqueryrq = xmldoc.CreateElement("CheckQueryRq");
                 qbxmlmsgsrq.AppendChild(checkqueryrq);
 
-                // Filters by ListID although checks are transactions; the id passed in is a TxnID
-                // from the stored link.
-                checkqueryrq.AppendChild(this.MakeSimpleElem(xmldoc, "ListID", Id));
+                // Checks are transactions, so the id passed in, from the stored link, is a TxnID.
+                checkqueryrq.AppendChild(this.MakeSimpleElem(xmldoc, "TxnID", Id));
                 // IncludeRetElement limits the reply to these fields, so any field read below that
                 // is not listed here will be absent from the response.
-                checkqueryrq.AppendChild(this.MakeSimpleElem(xmldoc, "IncludeRetElement", "ListID"));
+                checkqueryrq.AppendChild(this.MakeSimpleElem(xmldoc, "IncludeRetElement", "TxnID"));
                 checkqueryrq.AppendChild(this.MakeSimpleElem(xmldoc, "IncludeRetElement", "EditSequence"));
                 checkqueryrq.AppendChild(this.MakeSimpleElem(xmldoc, "IncludeRetElement", "Name"));
                 checkqueryrq.AppendChild(this.MakeSimpleElem(xmldoc, "IncludeRetElement", "FullName"));
@@ -89,13 +88,12 @@ namespace QBNeedles.QuickBooks
                             checkData = new MdlQBEntity();
                             XmlNode node = nodes.Item(i);
                             checkData.EntityType = "Check";
-                            // ListID, EditSequence, Name and FullName are read without null
-                            // checks, so a CheckRet missing any of them throws
-                            // NullReferenceException.
-                            checkData.ListID = node.SelectSingleNode("./ListID").InnerText;
+                            // A check has no Name or FullName of its own; its TxnID is kept in
+                            // ListID.
+                            checkData.ListID = node.SelectSingleNode("./TxnID").InnerText;
                             checkData.EditSequence = node.SelectSingleNode("./EditSequence").InnerText;
-                            checkData.Name = node.SelectSingleNode("./Name").InnerText;
-                            checkData.FullName = node.SelectSingleNode("./FullName").InnerText;
+                            checkData.Name = node.SelectSingleNode("./Name")?.InnerText;
+                            checkData.FullName = node.SelectSingleNode("./FullName")?.InnerText;
                             if (node.SelectSingleNode("./IsActive") != null)
                             {
                                 checkData.IsActive = Convert.ToBoolean(node.SelectSingleNode("./IsActive").InnerText);
@@ -332,9 +330,9 @@ namespace QBNeedles.QuickBooks
                     XmlElement AccountRef = xmldoc.CreateElement("AccountRef");
                     ExpenseLineAdd.AppendChild(AccountRef);
                     AccountRef.AppendChild(this.MakeSimpleElem(xmldoc, "FullName", expenseAccountCode));
-                    // Written with two decimals and no thousands separator, e.g. 1234.5 becomes
-                    // "1234.50". The format follows the current culture's decimal separator.
-                    ExpenseLineAdd.AppendChild(this.MakeSimpleElem(xmldoc, "Amount", amount.ToString("###0.00")));
+                    // Written with two decimals, a point and no thousands separator, whatever the
+                    // culture, e.g. 1234.5 becomes "1234.50".
+                    ExpenseLineAdd.AppendChild(this.MakeSimpleElem(xmldoc, "Amount", amount.ToString("###0.00", System.Globalization.CultureInfo.InvariantCulture)));
 
                     /*
                      * using 4000 chars to be allowed for full memo
@@ -428,7 +426,7 @@ namespace QBNeedles.QuickBooks
                                     QBAccounts objAcct = new QBAccounts();
                                     if (objAcct.AddAccount(bnkAcc, bnkparent, accountType, bgWorker))
                                         externalLink =
-                                            this.QBAddUpdateCheck(check, expenseLines, "", bgWorker, index);
+                                            this.QBAddUpdateCheck(check, expenseLines, qbTxnId, bgWorker, index);
                                     else
                                     {
                                         bgWorker.ReportProgress(index, statusMessage);
@@ -473,7 +471,7 @@ namespace QBNeedles.QuickBooks
 
                                     QBAccounts objAcct = new QBAccounts();
                                     if (objAcct.AddAccount(expAcc, expparent, accountType, bgWorker))
-                                        externalLink = this.QBAddUpdateCheck(check, expenseLines, "", bgWorker, index);
+                                        externalLink = this.QBAddUpdateCheck(check, expenseLines, qbTxnId, bgWorker, index);
                                     else
                                     {
                                         bgWorker.ReportProgress(index, statusMessage);
@@ -487,8 +485,9 @@ namespace QBNeedles.QuickBooks
                                 bgWorker.ReportProgress(index, statusMessage);
                             }
                         }
-                        else if (Convert.ToInt32(statusCode) == 0)
+                        else if (responseNode.SelectSingleNode("CheckRet") != null)
                         {
+                            // Status 0, or a warning, with the check saved.
                             XmlNodeList nodes = responseNode.SelectNodes("//CheckRet");
                             for (int i = 0; i < nodes.Count; i++)
                             {
@@ -513,8 +512,7 @@ namespace QBNeedles.QuickBooks
                         }
                         else
                         {
-                            // Reached for positive warning codes other than 3140; no link is
-                            // returned for them.
+                            // Reached when no check came back; no link is returned.
                             bgWorker.ReportProgress(index, "Error in " + (isUpdate ? "updating" : "adding") + " Check");
                             bgWorker.ReportProgress(index, statusMessage);
                         }

@@ -194,8 +194,9 @@ namespace QBNeedles.QuickBooks
                             Names namesController = new Names();
                             MdlPostNewNameLink nameItems = new MdlPostNewNameLink();
                             nameItems.nameExternalLinks = new List<MdlNameExternalLink> { NewLink(party.Id, customerResponse.QBRecordID) };
-                            namesController.AddNameLink(nameItems);
-                            namesController.DeleteNameQueue(new List<string> { party.Id });
+                            // A refused link post leaves the party queued.
+                            if (namesController.AddNameLink(nameItems).IsSuccessStatusCode)
+                                namesController.DeleteNameQueue(new List<string> { party.Id });
                         }
                     }
                 }

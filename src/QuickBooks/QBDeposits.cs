@@ -32,8 +32,9 @@ namespace QBNeedles.QuickBooks
                 XmlElement qbDRq = doc.CreateElement("DepositQueryRq");
                 qbXMLMsgsRq.AppendChild(qbDRq);
 
-                qbDRq.AppendChild(MakeSimpleElem(doc, "ListID", Id));
-                qbDRq.AppendChild(MakeSimpleElem(doc, "IncludeRetElement", "ListID"));
+                // Deposits are transactions, so the id passed in is a TxnID.
+                qbDRq.AppendChild(MakeSimpleElem(doc, "TxnID", Id));
+                qbDRq.AppendChild(MakeSimpleElem(doc, "IncludeRetElement", "TxnID"));
                 qbDRq.AppendChild(MakeSimpleElem(doc, "IncludeRetElement", "EditSequence"));
                 qbDRq.AppendChild(MakeSimpleElem(doc, "IncludeRetElement", "Name"));
                 qbDRq.AppendChild(MakeSimpleElem(doc, "IncludeRetElement", "FullName"));
@@ -59,8 +60,8 @@ namespace QBNeedles.QuickBooks
                     string statusMessage = qbStatusAttribList.GetNamedItem("statusMessage").Value;
                     Common.ApplicationLog(qbDepositRet.Name + " - " + statusCode, statusMessage, statusSeverity);
 
-                    // A status of zero or higher counts as found. A missing ListID, EditSequence,
-                    // Name or FullName in the result throws a NullReferenceException.
+                    // A status of zero or higher counts as found. A deposit has no Name or
+                    // FullName of its own; its TxnID is kept in ListID.
                     if (!(Convert.ToInt32(statusCode) < 0))
                     {
                         XmlNodeList depositRetNodeList = qbDepositRet.SelectNodes("//DepositRet");
@@ -70,10 +71,10 @@ namespace QBNeedles.QuickBooks
                             XmlNode depositRetNode = depositRetNodeList.Item(i);
 
                             depositEntity.EntityType = "Deposit";
-                            depositEntity.ListID = depositRetNode.SelectSingleNode("./ListID").InnerText;
+                            depositEntity.ListID = depositRetNode.SelectSingleNode("./TxnID").InnerText;
                             depositEntity.EditSequence = depositRetNode.SelectSingleNode("./EditSequence").InnerText;
-                            depositEntity.Name = depositRetNode.SelectSingleNode("./Name").InnerText;
-                            depositEntity.FullName = depositRetNode.SelectSingleNode("./FullName").InnerText;
+                            depositEntity.Name = depositRetNode.SelectSingleNode("./Name")?.InnerText;
+                            depositEntity.FullName = depositRetNode.SelectSingleNode("./FullName")?.InnerText;
 
                             if (depositRetNode.SelectSingleNode("./IsActive") != null)
                             {
@@ -256,9 +257,9 @@ namespace QBNeedles.QuickBooks
                 // branch adds it and retries.
                 qbPaymentRef.AppendChild(MakeSimpleElem(doc, "FullName", "Check"));
 
-                // The format gives two decimals and no grouping separator. For example, 1234.5
-                // becomes "1234.50". The current culture's decimal separator is used.
-                qbDepLine.AppendChild(MakeSimpleElem(doc, "Amount", amount.ToString("###0.00")));
+                // The format gives two decimals, a point and no grouping separator, whatever the
+                // culture. For example, 1234.5 becomes "1234.50".
+                qbDepLine.AppendChild(MakeSimpleElem(doc, "Amount", amount.ToString("###0.00", System.Globalization.CultureInfo.InvariantCulture)));
 
                 // Send request
                 string qbXMLOut = doc.OuterXml;
@@ -336,12 +337,11 @@ namespace QBNeedles.QuickBooks
 
                                     // create account and retry
                                     QBAccounts qbAccount = new QBAccounts();
-                                    // The retry passes an empty transaction id, so it always
-                                    // builds an add request, even when this call was an update.
-                                    // Each retry can hit another missing reference and recurse
-                                    // again.
+                                    // The retry passes the same transaction id, so an update is
+                                    // retried as an update. Each retry can hit another missing
+                                    // reference and recurse again.
                                     if (qbAccount.AddAccount(accountName, accParentName, defaultAccountType, bgWorker))
-                                        valueExternalLink = QBAddUpdateDeposit(deposit, "", bgWorker, index);
+                                        valueExternalLink = QBAddUpdateDeposit(deposit, qbTxnId, bgWorker, index);
                                     else
                                     {
                                         bgWorker.ReportProgress(index, statusMessage);
@@ -368,12 +368,14 @@ namespace QBNeedles.QuickBooks
                                 {
                                     string paymentMethod = splitStatusMsg[1];
                                     QBGeneral qbGeneral = new QBGeneral();
-                                    // When the payment method cannot be added, nothing is reported
-                                    // and the method returns null.
+                                    // When the payment method cannot be added, the status is
+                                    // reported and the method returns null.
                                     if (qbGeneral.AddPaymentMethod(paymentMethod))
                                     {
-                                        valueExternalLink = QBAddUpdateDeposit(deposit, "", bgWorker, index);
+                                        valueExternalLink = QBAddUpdateDeposit(deposit, qbTxnId, bgWorker, index);
                                     }
+                                    else
+                                        bgWorker.ReportProgress(index, statusMessage);
                                 }
                             }
                             else
@@ -381,11 +383,11 @@ namespace QBNeedles.QuickBooks
                                 bgWorker.ReportProgress(index, statusMessage);
                             }
                         }
-                        else if (Convert.ToInt32(statusCode) == 0)
+                        else if (qbDepRet.SelectSingleNode("DepositRet") != null)
                         {
-                            // The leading // searches the whole response document, not just this
-                            // result. With several DepositRet nodes, the link for the last one
-                            // wins.
+                            // Status 0, or a warning, with the deposit saved. The leading //
+                            // searches the whole response document, not just this result. With
+                            // several DepositRet nodes, the link for the last one wins.
                             XmlNodeList depositRetNodeList = qbDepRet.SelectNodes("//DepositRet");
                             for (int i = 0; i < depositRetNodeList.Count; i++)
                             {

@@ -637,11 +637,10 @@ namespace QBNeedles.QuickBooks
                         nameItems.nameExternalLinks = new List<MdlNameExternalLink>();
                         nameItems.nameExternalLinks.Add(nameLink);
                         nameList.Add(party.Id);
-                        // The link is posted before the party is removed from the name queue. The
-                        // results of both calls are not checked, so a failed post still leads to
-                        // the queue delete.
+                        // The link is posted before the party is removed from the name queue, and
+                        // a refused post leaves the party queued.
                         NeedleAPIResponse linkResult = namesController.AddNameLink(nameItems);
-                        bool deleteResult = namesController.DeleteNameQueue(nameList);
+                        bool deleteResult = linkResult.IsSuccessStatusCode && namesController.DeleteNameQueue(nameList);
                     }
                 }
                 else

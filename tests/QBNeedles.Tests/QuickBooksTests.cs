@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
+using System.Xml.XPath;
 using Newtonsoft.Json.Linq;
 using QBNeedles.Needles;
 using QBNeedles.QuickBooks;
@@ -31,6 +34,54 @@ namespace QBNeedles.Tests
 
             Assert.Equal(new[] { "Smith, Robert (1002)", "Smith, Robert (1002) (1002)" },
                 Company("Vendor").Select(v => (string)v.Element("Name")).Where(n => n.StartsWith("Smith")));
+        }
+
+        [Fact]
+        public void APayeeWhoseLinkIsRefusedStaysInTheNameQueue()
+        {
+            MdlTransactionNames wright = QueuedCheck("cq6").CheckRequest.Payee;
+            EditApi(d => d["Names"].Single(n => (string)n["Id"] == "n9").Remove());
+
+            Assert.Equal(0, vendors.QBAddUpdateVendor(wright, Worker, 0).StatusCode);
+            Assert.NotNull(CompanyRecord("Vendor", "Wright, Thomas J"));
+            Assert.Contains(ApiList("NameQueue"), q => (string)q["NameId"] == "n9");
+        }
+
+        #endregion
+
+        #region Checks and deposits
+
+        [Fact]
+        public void ACheckPostedAgainByItsTxnIdIsModifiedWithAPointAmountThoughAnAccountIsMissing()
+        {
+            MdlCheckPayload check = QueuedCheck("cq1");
+            var lines = new List<MdlQBExpenseLines> { new MdlQBExpenseLines { ExpenseAccount = "Case Costs", Amount = 350, Party = check.CheckRequest.Party.Name, CaseNumber = "1001" } };
+            QBChecks checks = new QBChecks();
+            InCommaCulture(() =>
+            {
+                MdlValueExternalLink added = checks.QBAddUpdateCheck(check, lines, "", Worker, 0);
+                lines[0].ExpenseAccount = "Court Reporters";
+                Assert.Equal(added.ExternalObjectId, checks.QBAddUpdateCheck(check, lines, added.ExternalObjectId, Worker, 0).ExternalObjectId);
+            });
+
+            XElement posted = Company("Check").Single();
+            Assert.Equal("Court Reporters|350.00", posted.XPathSelectElement("ExpenseLineRet/AccountRef/FullName").Value + "|" + (string)posted.Element("Amount"));
+        }
+
+        [Fact]
+        public void ADepositPostedAgainByItsTxnIdIsModifiedWithAPointAmountThoughAnAccountIsMissing()
+        {
+            MdlDepositPayload deposit = new Transactions().GetDepositQueue("", Worker).Single(d => d.Id == "dq2");
+            QBDeposits deposits = new QBDeposits();
+            InCommaCulture(() =>
+            {
+                MdlValueExternalLink added = deposits.QBAddUpdateDeposit(deposit, "", Worker, 0);
+                deposit.DepositRequest.CreditAccount = "Costs Recovered";
+                Assert.Equal(added.ExternalObjectId, deposits.QBAddUpdateDeposit(deposit, added.ExternalObjectId, Worker, 0).ExternalObjectId);
+            });
+
+            XElement posted = Company("Deposit").Single();
+            Assert.Equal("Costs Recovered|300.00", posted.XPathSelectElement("DepositLineRet/AccountRef/FullName").Value + "|" + (string)posted.Element("DepositTotal"));
         }
 
         #endregion
@@ -93,6 +144,21 @@ namespace QBNeedles.Tests
         private MdlCheckPayload QueuedCheck(string id)
         {
             return new Transactions().GetCheckQueue("", Worker).Single(c => c.Id == id);
+        }
+
+        /// <summary> Runs act as on a machine whose culture writes a decimal comma. </summary>
+        private static void InCommaCulture(Action act)
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                act();
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         private static XElement Record(XDocument company, string kind, string id)
