@@ -443,6 +443,7 @@ namespace QBNeedles
                         bool foo = objNeedlesClass.DeleteNameQueue(lstIDs);
                     }
                 }
+                status = true;
             }
             catch (Exception ex)
             {

@@ -15,8 +15,8 @@ namespace QBNeedles
     {
         /// <summary>
         /// Runs the background sync: names, then checks, then deposits, each only when its setting
-        /// is on, and then pulls changes back from the accounting file. The result is never set to
-        /// true, so callers cannot use the return value to detect success.
+        /// is on, and then pulls changes back from the accounting file. The result is true once
+        /// all of that ran without an exception.
         /// </summary>
         private bool AutoSync(DoWorkEventArgs e)
         {
@@ -135,11 +135,12 @@ namespace QBNeedles
                     if (Common.Settings.QBTransactionCombinePayee)
                     {
                         // Requests are grouped by payee full name, so two different payees with
-                        // the same full name end up on one check.
-                        var distinctFullNames = lstPayload.Select(st => st.CheckRequest.Payee.FullName).Distinct();
+                        // the same full name end up on one check. Entries without a check request
+                        // group under no name and are skipped below.
+                        var distinctFullNames = lstPayload.Select(st => st.CheckRequest?.Payee.FullName).Distinct();
                         foreach (var strPayeeName in distinctFullNames)
                         {
-                            var lstPayload2 = lstPayload.Where(st => st.CheckRequest.Payee.FullName == strPayeeName);
+                            var lstPayload2 = lstPayload.Where(st => st.CheckRequest?.Payee.FullName == strPayeeName);
                             List<MdlQBExpenseLines> lstExpenseLines = new List<MdlQBExpenseLines>();
                             List<MdlCheckPayload> lstKept = new List<MdlCheckPayload>();
                             string strTempCreditAccount = string.Empty;
@@ -508,6 +509,7 @@ namespace QBNeedles
                 AppSettings.SaveSettings();
 
                 QBConnection.EndQBSession();
+                result = true;
             }
             catch (Exception ex)
             {
@@ -566,7 +568,7 @@ namespace QBNeedles
                         chk.DebitAccount = check.CheckRequest.DebitAccount;
                         chk.Amount = check.CheckRequest.Amount;
 
-                        chk.Party = check.CheckRequest.Party.Name.FullName;
+                        chk.Party = check.CheckRequest.Party?.Name?.FullName;
 
                         chk.RequestDate = check.CheckRequest.RequestedDate;
                         chk.CheckPayload = check;

@@ -272,7 +272,7 @@ namespace QBNeedles
                         chk.Payee = pendingTransaction.CheckRequest.Payee.FullName;
                         chk.DebitAccount = pendingTransaction.CheckRequest.DebitAccount;
                         chk.Amount = pendingTransaction.CheckRequest.Amount;
-                        chk.Party = pendingTransaction.CheckRequest.Party.Name.FullName;
+                        chk.Party = pendingTransaction.CheckRequest.Party?.Name?.FullName;
                         // Keeps the whole queue record with the view row so posting can use fields
                         // not shown in the grid.
                         chk.CheckPayload = pendingTransaction;
@@ -639,6 +639,7 @@ namespace QBNeedles
                         // Console app
                         System.Environment.Exit(0);
                     }
+                    return;
                 }
 
                 lblFileName.Text = "Connected To : " + Common.Settings.QBCompanyName;
@@ -681,8 +682,7 @@ namespace QBNeedles
         }
 
         /// <summary>
-        /// Any exception from Sync is swallowed and reported only as a cancelled run through
-        /// e.Cancel.
+        /// Any exception from Sync is logged and reported as a cancelled run through e.Cancel.
         /// </summary>
         private void bgWorkerQBPost_DoWork(object sender, DoWorkEventArgs e)
         {
@@ -690,9 +690,10 @@ namespace QBNeedles
             {
                 this.Sync(e);                
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 e.Cancel = true;
+                Common.Log.Error(ex.Message, ex);
             }
         }
 

@@ -42,11 +42,13 @@ namespace NeedlesApi
         JObject RenderQueueItem(JObject entry, bool isDeposit)
         {
             JObject request = FindById(isDeposit ? "DepositRequests" : "CheckRequests", Str(entry, "RequestId"));
-            if (request == null)
-                return null;
-            JObject caseBasic = CaseBasic(Str(request, "CaseId"));
             JObject item = (JObject)entry.DeepClone();
             item.Remove("RequestId");
+            // An entry whose request is gone comes with a null request, which the program skips.
+            item[isDeposit ? "DepositRequest" : "CheckRequest"] = JValue.CreateNull();
+            if (request == null)
+                return item;
+            JObject caseBasic = CaseBasic(Str(request, "CaseId"));
             JObject rq = new JObject(
                 new JProperty("Id", Str(request, "Id")),
                 new JProperty("Amount", Get(request, "Amount")),
@@ -74,16 +76,16 @@ namespace NeedlesApi
         {
             string requestName = isDeposit ? "DepositRequest" : "CheckRequest";
             var items = Table(isDeposit ? "DepositQueue" : "CheckQueue").Children<JObject>()
-                .Select(e => RenderQueueItem(e, isDeposit)).Where(i => i != null);
+                .Select(e => RenderQueueItem(e, isDeposit));
             var fields = new Dictionary<string, Func<JObject, string>>(StringComparer.OrdinalIgnoreCase)
             {
                 { "CompanyId", i => Str(i, "CompanyId") },
                 { "StaffCode", i => Str(i["StaffPerson"], "StaffCode") },
                 { "CaseNumber", i => Str(i[requestName], "CaseNumber") },
-                { "ValueCode", i => Str(i[requestName]["ValueCode"], "Title") },
-                { "Payee", i => FullName(i[requestName][isDeposit ? "Payor" : "Payee"]) },
-                { "Party", i => FullName(i[requestName]["Party"]["Name"]) },
-                { "Memo", i => isDeposit ? Str(i[requestName], "Memo") : Str(i[requestName]["ValueItem"], "Memo") },
+                { "ValueCode", i => Str(Get(i[requestName], "ValueCode"), "Title") },
+                { "Payee", i => FullName(Get(i[requestName], isDeposit ? "Payor" : "Payee")) },
+                { "Party", i => FullName(Get(Get(i[requestName], "Party"), "Name")) },
+                { "Memo", i => isDeposit ? Str(i[requestName], "Memo") : Str(Get(i[requestName], "ValueItem"), "Memo") },
                 { "CheckNo", i => Str(i[requestName], "CheckNumber") }
             };
             fields["Payor"] = fields["Payee"];
@@ -95,7 +97,7 @@ namespace NeedlesApi
                 else if (key.Equals("StaffName", StringComparison.OrdinalIgnoreCase))
                     items = items.Where(i => Contains(Str(i["StaffPerson"], "StaffCode"), value) || Contains(Str(i["StaffPerson"], "Name"), value));
                 else if (key.Equals("Amount", StringComparison.OrdinalIgnoreCase))
-                    items = items.Where(i => ToNumber(i[requestName]["Amount"]) == ToNumber(value));
+                    items = items.Where(i => ToNumber(Get(i[requestName], "Amount")) == ToNumber(value));
                 else if (new[] { "CaseNumber", "ValueCode", "Payee", "Party", "Memo" }.Contains(key, StringComparer.OrdinalIgnoreCase))
                     items = items.Where(i => Contains(fields[key](i), value));
             }
@@ -104,9 +106,9 @@ namespace NeedlesApi
             {
                 Func<JObject, object> sortKey;
                 if (sortBy.Equals("Amount", StringComparison.OrdinalIgnoreCase))
-                    sortKey = i => ToNumber(i[requestName]["Amount"]);
+                    sortKey = i => ToNumber(Get(i[requestName], "Amount"));
                 else if (sortBy.Equals("RequestDate", StringComparison.OrdinalIgnoreCase) || sortBy.Equals("RequestedDate", StringComparison.OrdinalIgnoreCase))
-                    sortKey = i => (DateTime?)i[requestName]["RequestedDate"];
+                    sortKey = i => (DateTime?)Get(i[requestName], "RequestedDate");
                 else if (fields.ContainsKey(sortBy))
                     sortKey = i => (fields[sortBy](i) ?? "").ToUpperInvariant();
                 else

@@ -13,6 +13,7 @@ namespace QBNeedles.Tests
         [Fact]
         public void FirstLoadExportsTheAccountsAndShowsTheFirstPageOfChecks()
         {
+            EditApi(d => d["CheckRequests"][1]["PartyNameId"] = null);
             OpenMain();
 
             var export = ApiList("Accounts").Single();
@@ -24,6 +25,7 @@ namespace QBNeedles.Tests
             Assert.Equal(new[] { "cq1", "cq2", "cq3", "cq4", "cq5", "cq6" }, rows.Select(r => r.Id));
             Assert.Equal("Showing record No. : 1 to 6", Label("lblCheckTotal"));
             Assert.Equal("Connected To : Demo Law Firm", Label("lblFileName"));
+            Assert.Null(rows[1].Party);
             MdlCheckView first = rows[0];
             Assert.Equal(new object[] { "Acme Court Reporting LLC", "Doe, Jane A", "1001", "c1", "vp1", "JS", "COURTREP", "Checking", "Case Costs", 350.0, "Deposition transcript" },
                 new object[] { first.Payee, first.Party, first.CaseNumber, first.CaseId, first.ValuePaymentId, first.StaffCode, first.ValueCode, first.CreditAccount, first.DebitAccount, first.Amount, first.Memo });
@@ -366,19 +368,20 @@ namespace QBNeedles.Tests
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
-        public void SyncLeavesRequestsMissingAnAccountOrAPaymentQueued(bool combinePayee)
+        public void SyncLeavesEntriesMissingTheirRequestAnAccountOrAPaymentQueued(bool combinePayee)
         {
             EditApi(d =>
             {
                 d["CheckQueue"][0]["CreditAccountCode"] = "";
                 d["CheckRequests"][5]["PaymentId"] = null;
+                d["CheckRequests"][3].Remove();
             });
             Common.Settings.AutuSyncChecks = true;
             Common.Settings.QBTransactionCombinePayee = combinePayee;
             SyncNow();
 
-            Assert.Equal(new[] { "cq1", "cq6" }, ApiList("CheckQueue").Select(q => (string)q["Id"]));
-            Assert.Equal(new[] { "vp2", "vp3", "vp4", "vp5" }, ApiList("ValueLinks").Select(l => (string)l["ValuePayment"]).OrderBy(p => p));
+            Assert.Equal(new[] { "cq1", "cq4", "cq6" }, ApiList("CheckQueue").Select(q => (string)q["Id"]));
+            Assert.Equal(new[] { "vp2", "vp3", "vp5" }, ApiList("ValueLinks").Select(l => (string)l["ValuePayment"]).OrderBy(p => p));
             Assert.Equal("Checking|275.50", Of(Company("Check").Single(c => Of(c, "PayeeEntityRef/FullName") == "Acme Court Reporting LLC"), "AccountRef/FullName", "Amount"));
             Assert.DoesNotContain(Company("Check"), c => Of(c, "PayeeEntityRef/FullName") == "Wright, Thomas J");
         }
