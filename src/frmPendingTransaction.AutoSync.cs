@@ -82,7 +82,7 @@ namespace QBNeedles
                                 // entry in the queue.
                                 if (!string.IsNullOrEmpty(objNameQueue.NameExternalLink.ExternalObjectId))
                                 {
-                                    if (objNameQueue.NameExternalLink.LinkType == 1)
+                                    if (objNameQueue.NameExternalLink.LinkType == (int)LinkType.Customer)
                                     {
                                         var qbObject = objCus.QBAddUpdateCustomer(objNameQueue.NameBasicWithProvider, objNameQueue.NameExternalLink.ExternalObjectId,bgWorkerTimer, -1);
                                         if (qbObject != null)
@@ -90,7 +90,7 @@ namespace QBNeedles
                                             idList.Add(objNameQueue.Id);
                                         }
                                     }
-                                    else if (objNameQueue.NameExternalLink.LinkType == 2)
+                                    else if (objNameQueue.NameExternalLink.LinkType == (int)LinkType.Vendor)
                                     {
                                         var qbObject = objVen.QBAddUpdateVendor(objNameQueue.NameBasicWithProvider, objNameQueue.NameExternalLink.ExternalObjectId,bgWorkerTimer, -1);
                                         if (qbObject != null)
@@ -248,7 +248,7 @@ namespace QBNeedles
                                 foreach (MdlCheckPayload check in lstKept)
                                 {
                                     objValueLinks.valueExternalLinks.Add(new MdlValueExternalLink() { LinkType = objQBExternalLink.LinkType, EditSequenceKey = objQBExternalLink.EditSequenceKey, ValuePayment = Convert.ToString(check.CheckRequest.ValuePayment["Id"]),
-                                        ExternalObjectId = objQBExternalLink.ExternalObjectId, ExtProgramType = 1, ExtProgramId = objQBExternalLink.ExtProgramId, SyncStatus = objQBExternalLink.SyncStatus });
+                                        ExternalObjectId = objQBExternalLink.ExternalObjectId, ExtProgramType = (int)ExtProgramType.QBSDK, ExtProgramId = objQBExternalLink.ExtProgramId, SyncStatus = objQBExternalLink.SyncStatus });
                                     idList.Add(check.Id);
                                     objItemsToUpdate.ItemsToUpdate.Add(new MdlItemsToUpdate()
                                     {

@@ -172,14 +172,14 @@ namespace QBNeedles
                                     selCheck.IsSelected = false;
                                     // One check backs several requests, so its link is copied once
                                     // per request. Only ValuePayment changes, and ExtProgramType
-                                    // is fixed at 1.
+                                    // is fixed at QBSDK.
                                     objNeedlesClass.valueExternalLinks.Add(new MdlValueExternalLink()
                                     {
                                         LinkType = objExternalLink.LinkType,
                                         EditSequenceKey = objExternalLink.EditSequenceKey,
                                         ValuePayment = selCheck.ValuePaymentId,
                                         ExternalObjectId = objExternalLink.ExternalObjectId,
-                                        ExtProgramType = 1,
+                                        ExtProgramType = (int)ExtProgramType.QBSDK,
                                         ExtProgramId = objExternalLink.ExtProgramId,
                                         SyncStatus = objExternalLink.SyncStatus
                                     });
@@ -404,7 +404,7 @@ namespace QBNeedles
                                 //update
                                 if (!string.IsNullOrEmpty(nameRow.NamePayload.NameExternalLink.ExternalObjectId))
                                 {
-                                    if (nameRow.NamePayload.NameExternalLink.LinkType == 1)
+                                    if (nameRow.NamePayload.NameExternalLink.LinkType == (int)LinkType.Customer)
                                     {
                                         MdlNameExternalLink nameExternalLink = objQBCustomers.QBAddUpdateCustomer(objParty, nameRow.NamePayload.NameExternalLink.ExternalObjectId, bgWorkerQBPost, _CountIndex);
                                         if (nameExternalLink != null)
@@ -415,7 +415,7 @@ namespace QBNeedles
                                             lstIDs.Add(nameRow.NamePayload.Id);
                                         }
                                     }
-                                    else if (nameRow.NamePayload.NameExternalLink.LinkType == 2)
+                                    else if (nameRow.NamePayload.NameExternalLink.LinkType == (int)LinkType.Vendor)
                                     {
                                         MdlNameExternalLink nameExternalLink = objQBVendors.QBAddUpdateVendor(objParty, nameRow.NamePayload.NameExternalLink.ExternalObjectId, bgWorkerQBPost, _CountIndex);
                                         if (nameExternalLink != null)

@@ -494,9 +494,9 @@ namespace QBNeedles
                                     // "Provider", and any other value leaves Type unset.
                                     if (!string.IsNullOrEmpty(pendingName.NameExternalLink.ExternalObjectId))
                                     {
-                                        if (pendingName.NameExternalLink.LinkType == 1 )
+                                        if (pendingName.NameExternalLink.LinkType == (int)Needles.LinkType.Customer)
                                             nam.Type = "Party";
-                                        else if (pendingName.NameExternalLink.LinkType == 2)
+                                        else if (pendingName.NameExternalLink.LinkType == (int)Needles.LinkType.Vendor)
                                             nam.Type = "Provider";
                                         // The external id counts as the accounting list id only
                                         // when the link belongs to the connected company, matched

@@ -500,13 +500,13 @@ namespace QBNeedles.QuickBooks
                                 // EditSequence are what a later update passes back in.
                                 externalLink = new MdlValueExternalLink()
                                 {
-                                    LinkType = 3,
+                                    LinkType = (int)LinkType.Check,
                                     EditSequenceKey = qbEditSequenceKey,
                                     ValuePayment = valuePayment,
                                     ExternalObjectId = qbTxnID,
-                                    ExtProgramType = 1, // quickbooks
+                                    ExtProgramType = (int)ExtProgramType.QBSDK,
                                     ExtProgramId = Common.Settings.QBCompanyName,
-                                    SyncStatus = 0
+                                    SyncStatus = (int)SyncStatus.Success
                                 };
                             }
                         }

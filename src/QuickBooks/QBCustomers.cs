@@ -157,7 +157,7 @@ namespace QBNeedles.QuickBooks
 
                 customerResponse.StatusCode = -1;
                 MdlNameExternalLink externalLink = party.ExtLinks == null ? null :
-                    party.ExtLinks.Where(st => st.ExtProgramId == Common.Settings.QBCompanyName && st.LinkType == 1).FirstOrDefault();
+                    party.ExtLinks.Where(st => st.ExtProgramId == Common.Settings.QBCompanyName && st.LinkType == (int)LinkType.Customer).FirstOrDefault();
                 if (externalLink != null && !string.IsNullOrEmpty(externalLink.ExternalObjectId))
                 {
                     customerResponse = GetCustomerByListId(externalLink.ExternalObjectId);
@@ -359,8 +359,8 @@ namespace QBNeedles.QuickBooks
                         if (linkResult.StatusCode != System.Net.HttpStatusCode.OK || string.IsNullOrEmpty(linkResult.Content)) continue;
                         List<MdlNameExternalLink> nameLinks = JsonConvert.DeserializeObject<List<MdlNameExternalLink>>(linkResult.Content);
                         MdlNameExternalLink nameLink = nameLinks == null ? null :
-                            nameLinks.Where(st => st.ExtProgramId == Common.Settings.QBCompanyName && st.LinkType == 1).FirstOrDefault();
-                        if (nameLink == null || nameLink.SyncOption != 1 || nameLink.SyncStatus != 0) continue;
+                            nameLinks.Where(st => st.ExtProgramId == Common.Settings.QBCompanyName && st.LinkType == (int)LinkType.Customer).FirstOrDefault();
+                        if (nameLink == null || nameLink.SyncOption != 1 || nameLink.SyncStatus != (int)SyncStatus.Success) continue;
 
                         Common.Log.Info(Text(custRet, "Name"));
                         if (Text(custRet, "IsActive") != null && Convert.ToBoolean(Text(custRet, "IsActive")))
@@ -503,14 +503,14 @@ namespace QBNeedles.QuickBooks
         {
             return new MdlNameExternalLink
             {
-                LinkType = 1,
+                LinkType = (int)LinkType.Customer,
                 EditSequenceKey = "",
                 SyncOption = 1,
                 NameId = nameId,
                 ExternalObjectId = listId,
-                ExtProgramType = 1,
+                ExtProgramType = (int)ExtProgramType.QBSDK,
                 ExtProgramId = Common.Settings.QBCompanyName,
-                SyncStatus = 0
+                SyncStatus = (int)SyncStatus.Success
             };
         }
 

@@ -469,14 +469,14 @@ namespace QBNeedles.QuickBooks
                         // SyncOption 1 and SyncStatus 0.
                         nameLink = new MdlNameExternalLink
                         {
-                            LinkType = 2,
+                            LinkType = (int)LinkType.Vendor,
                             EditSequenceKey = "",
                             SyncOption = 1,
                             NameId = party.Id,
                             ExternalObjectId = vendorResponse.QBRecordID,
-                            ExtProgramType = 1,
+                            ExtProgramType = (int)ExtProgramType.QBSDK,
                             ExtProgramId = Common.Settings.QBCompanyName,
-                            SyncStatus = 0
+                            SyncStatus = (int)SyncStatus.Success
                         };
                     }
                     else if (vendorResponse.APIType == "Q")
@@ -622,14 +622,14 @@ namespace QBNeedles.QuickBooks
                         bgWorker.ReportProgress(index, "Vendor added Successfully");
                         MdlNameExternalLink nameLink = new MdlNameExternalLink
                         {
-                            LinkType = 2,
+                            LinkType = (int)LinkType.Vendor,
                             EditSequenceKey = "",
                             SyncOption = 1,
                             NameId = party.Id,
                             ExternalObjectId = vendorResponse.QBRecordID,
-                            ExtProgramType = 1,
+                            ExtProgramType = (int)ExtProgramType.QBSDK,
                             ExtProgramId = Common.Settings.QBCompanyName,
-                            SyncStatus = 0
+                            SyncStatus = (int)SyncStatus.Success
                         };
                         Names namesController = new Names();
                         List<string> nameList = new List<string>();
@@ -912,11 +912,11 @@ namespace QBNeedles.QuickBooks
                                         List<MdlNameExternalLink> nameLinks = JsonConvert.DeserializeObject<List<MdlNameExternalLink>>(linkResult.Content);
                                         if (nameLinks != null)
                                         {
-                                            MdlNameExternalLink nameLink = nameLinks.Where(st => st.ExtProgramId == Common.Settings.QBCompanyName && st.LinkType == 2).FirstOrDefault();
+                                            MdlNameExternalLink nameLink = nameLinks.Where(st => st.ExtProgramId == Common.Settings.QBCompanyName && st.LinkType == (int)LinkType.Vendor).FirstOrDefault();
                                             // Links that are paused or marked as syncing elsewhere
                                             // are skipped, so only links created with SyncOption 1
                                             // and SyncStatus 0 get updated.
-                                            if (nameLink != null && nameLink.SyncOption == 1 && nameLink.SyncStatus == 0)
+                                            if (nameLink != null && nameLink.SyncOption == 1 && nameLink.SyncStatus == (int)SyncStatus.Success)
                                             {
                                                 Common.Log.Info(Name);
                                                 bool IsActive = false;
