@@ -107,11 +107,11 @@ namespace QBNeedles
                     // two leaves entries queued rather than dropping them unlinked.
                     if (objNameLinks.nameExternalLinks.Count() > 0)
                     {
-                        var rt = objName.AddNameLink(objNameLinks);
+                        objName.AddNameLink(objNameLinks);
                     }
                     if (idList.Count() > 0)
                     {
-                        var rst = objName.DeleteNameQueue(idList);
+                        objName.DeleteNameQueue(idList);
                     }
                     if (lst.Count() == 0)
                     {
@@ -143,10 +143,6 @@ namespace QBNeedles
                             var lstPayload2 = lstPayload.Where(st => st.CheckRequest?.Payee.FullName == strPayeeName);
                             List<MdlQBExpenseLines> lstExpenseLines = new List<MdlQBExpenseLines>();
                             List<MdlCheckPayload> lstKept = new List<MdlCheckPayload>();
-                            string strTempCreditAccount = string.Empty;
-                            string strTempPayeeName = string.Empty;
-                            string strTempDebitAccount = string.Empty;
-                            string strTempPartyName = string.Empty;
                             string strPaymentValue = "";
                             foreach (var objPayload in lstPayload2)
                             {
@@ -354,17 +350,17 @@ namespace QBNeedles
                     // runs only when it has items, so an empty run makes no calls.
                     if (objValueLinks.valueExternalLinks.Count() > 0)
                     {
-                        var rst = objTran.UpdateValueLink(objValueLinks);
+                        objTran.UpdateValueLink(objValueLinks);
                     }
                     if (idList.Count() > 0)
                     {
-                        var rst = objTran.DeleteCheckQueue(idList);
+                        objTran.DeleteCheckQueue(idList);
                     }
                     if (objItemsToUpdate.ItemsToUpdate.Count() > 0)
                     {
                         // The flag tells the update whether the items are deposits (true) or
                         // checks (false).
-                        var rst = objTran.UpdateCheckDeposit(objItemsToUpdate, false);
+                        objTran.UpdateCheckDeposit(objItemsToUpdate, false);
                     }
                     if (lstPayload.Count() == 0)
                     {
@@ -461,15 +457,15 @@ namespace QBNeedles
 
                     if (objValueLinks.valueExternalLinks.Count() > 0)
                     {
-                        var rst = objTran.UpdateValueLink(objValueLinks);
+                        objTran.UpdateValueLink(objValueLinks);
                     }
                     if(idList.Count() > 0)
                     {
-                        var rst = objTran.DeleteDepositQueue(idList);
+                        objTran.DeleteDepositQueue(idList);
                     }
                     if (objItemsToUpdate.ItemsToUpdate.Count() > 0)
                     {
-                        var rst = objTran.UpdateCheckDeposit(objItemsToUpdate,true);
+                        objTran.UpdateCheckDeposit(objItemsToUpdate,true);
                     }
                     if (lstPayload.Count() == 0)
                     {
@@ -592,9 +588,9 @@ namespace QBNeedles
                             chk.StaffCode = check.StaffPerson.ContainsKey("StaffCode") ? Convert.ToString(check.StaffPerson["StaffCode"]) : "";
                         }
 
-                        if ((object)check.CheckRequest.CaseNumber != null)
+                        if (check.CheckRequest.CaseNumber != null)
                         {
-                            chk.CaseNumber = check.CheckRequest.CaseNumber.ToString();
+                            chk.CaseNumber = check.CheckRequest.CaseNumber;
                         }
 
                         if (check.CheckRequest.ValuePayment != null)

@@ -257,13 +257,13 @@ namespace QBNeedles
                     //Update value links for each processed value in Needles database
                     if (objNeedlesClass.valueExternalLinks.Count() > 0)
                     {
-                        bool foo = objqbn.UpdateValueLink(objNeedlesClass);
+                        objqbn.UpdateValueLink(objNeedlesClass);
                     }
 
                     //Delete posted values from the Needles check queue
                     if (lstIDs.Count() > 0)
                     {
-                        bool foo = objqbn.DeleteCheckQueue(lstIDs);
+                        objqbn.DeleteCheckQueue(lstIDs);
                     }
 
                     //Update check details in Needles
@@ -271,7 +271,7 @@ namespace QBNeedles
                     {
                         // false marks these items as checks; the deposit branch passes true for
                         // the same call.
-                        bool foo = objqbn.UpdateCheckDeposit(objUpdateCheckDeposit, false);
+                        objqbn.UpdateCheckDeposit(objUpdateCheckDeposit, false);
                     }
                     // Saving here keeps any preferences changed above, even when nothing was
                     // posted.
@@ -335,20 +335,20 @@ namespace QBNeedles
                     //Update value links for each processed value in Needles database
                     if (objNeedlesClass.valueExternalLinks.Count() > 0)
                     {
-                        bool foo = objqbn.UpdateValueLink(objNeedlesClass);
+                        objqbn.UpdateValueLink(objNeedlesClass);
                     }
 
                     //Delete posted values from the Needles deposit queue
                     if (lstIDs.Count() > 0)
                     {
-                        bool foo = objqbn.DeleteDepositQueue(lstIDs);
+                        objqbn.DeleteDepositQueue(lstIDs);
                     }
 
                     //Update deposit details in Needles
                     if (objUpdateCheckDeposit.ItemsToUpdate.Count() > 0)
                     {
                         // true marks these items as deposits.
-                        bool foo = objqbn.UpdateCheckDeposit(objUpdateCheckDeposit, true);
+                        objqbn.UpdateCheckDeposit(objUpdateCheckDeposit, true);
                     }
                     AppSettings.SaveSettings();
                 }
@@ -435,12 +435,12 @@ namespace QBNeedles
                     // account preference or settings save on this tab.
                     if (objMdlPostNewNameLink.nameExternalLinks.Count() > 0)
                     {
-                        NeedleAPIResponse objResp = objNeedlesClass.AddNameLink(objMdlPostNewNameLink);
+                        objNeedlesClass.AddNameLink(objMdlPostNewNameLink);
                     }
 
                     if (lstIDs.Count() > 0)
                     {
-                        bool foo = objNeedlesClass.DeleteNameQueue(lstIDs);
+                        objNeedlesClass.DeleteNameQueue(lstIDs);
                     }
                 }
                 status = true;

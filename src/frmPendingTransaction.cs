@@ -303,7 +303,7 @@ namespace QBNeedles
                         }
                         if (pendingTransaction.CheckRequest.CaseNumber!=null)
                         {
-                            chk.CaseNumber = pendingTransaction.CheckRequest.CaseNumber.ToString();
+                            chk.CaseNumber = pendingTransaction.CheckRequest.CaseNumber;
                         }
                         if (pendingTransaction.CheckRequest.ValueCode != null)
                         {
@@ -382,7 +382,7 @@ namespace QBNeedles
                         dpt.Memo = pendingTransaction.DepositRequest != null ? pendingTransaction.DepositRequest.Memo : "";
                         // This truncated credit account is kept only when no account link matches
                         // the value code below.
-                        dpt.CreditAccount = Common.Truncate(pendingTransaction.DepositRequest.CreditAccount, 159); ;
+                        dpt.CreditAccount = Common.Truncate(pendingTransaction.DepositRequest.CreditAccount, 159);
                         dpt.Amount = pendingTransaction.DepositRequest.Amount;
                         dpt.CheckNo = pendingTransaction.DepositRequest.CheckNumber;
                         dpt.CompanyId = pendingTransaction.CompanyId;
@@ -395,7 +395,7 @@ namespace QBNeedles
                         }
                         if (pendingTransaction.DepositRequest.CaseNumber!=null)
                         {
-                            dpt.CaseNumber = pendingTransaction.DepositRequest.CaseNumber.ToString();
+                            dpt.CaseNumber = pendingTransaction.DepositRequest.CaseNumber;
                         }
                         if (pendingTransaction.DepositRequest.ValueItem != null)
                         {

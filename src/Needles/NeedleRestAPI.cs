@@ -71,8 +71,7 @@ namespace QBNeedles.Needles
             NeedleAPIResponse response = new NeedleAPIResponse();
             // Sign-in goes to the proxy address, not NeedleApiBaseUrl, and its body is sent as
             // UTF-8 while the shared helpers use Encoding.Default.
-            string actualSignInProxy = Common.SignInProxy;
-            var baseAddress = new Uri(actualSignInProxy);
+            var baseAddress = new Uri(Common.SignInProxy);
             // Blocking on .Result can deadlock if this is called on a UI thread that has a
             // synchronization context.
             using (var httpClient = new HttpClient() { BaseAddress = baseAddress })

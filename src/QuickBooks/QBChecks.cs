@@ -149,13 +149,12 @@ namespace QBNeedles.QuickBooks
                 }
 
                 bool isUpdate = false;
-                string strTxnId = qbTxnId;
                 string qbCtrlEditSeq = "";
                 // An empty TxnID, or one that no longer resolves to a check, turns the request
                 // into an add instead of a modify.
-                if (!string.IsNullOrEmpty(strTxnId))
+                if (!string.IsNullOrEmpty(qbTxnId))
                 {
-                    MdlQBEntity checkDet = this.GetCheckById(strTxnId);
+                    MdlQBEntity checkDet = this.GetCheckById(qbTxnId);
                     if (checkDet != null)
                     {
                         // The current EditSequence must be sent with a modify; QuickBooks rejects

@@ -167,8 +167,6 @@ namespace QBNeedles.QuickBooks
                     qbDepins.AppendChild(MakeSimpleElem(doc, "EditSequence", qbEditSequence));
                 }
 
-                DateTime txnDate = DateTime.Now;
-
                 // QuickBooks Deposit Account
                 string depAccount = deposit.DebitAccountCode == null ? "" : deposit.DebitAccountCode;
                 // The account's full name is capped at 159 characters, the same cap applied to the
@@ -182,7 +180,7 @@ namespace QBNeedles.QuickBooks
                 string memo = "";
                 if (deposit.DepositRequest.CaseNumber != null)
                 {
-                    memo = deposit.DepositRequest.CaseNumber.ToString() + " / ";
+                    memo = deposit.DepositRequest.CaseNumber + " / ";
                 }
                 // Party.Name is dereferenced without a check. A null party or name throws here,
                 // and the catch below reports the error and returns null.
@@ -206,7 +204,6 @@ namespace QBNeedles.QuickBooks
                 }
 
                 // QuickBooks Deposit Line Items
-                string depMemo = deposit.DepositRequest.Memo;
                 // No Trim here, unlike the header account, and the name goes to Truncate as it
                 // stands, so a null CreditAccount reaches Truncate unchecked.
                 string creditAccount = Common.Truncate(deposit.DepositRequest.CreditAccount, 159);

@@ -100,28 +100,6 @@ namespace QBNeedles.QuickBooks
                             }
                         }
                     }
-
-                    // Nothing is created or returned in this branch; the method still returns
-                    // null.
-                    if (qbEntity == null)
-                    {                        
-                        if (QBType == "Vendor")
-                        {
-                        }
-                        else if (QBType == "Customer")
-                        {
-                            QBCustomers customer = new QBCustomers();
-                            string strCaseNumber;
-                            if (party.IsPerson)
-                            {
-                                strCaseNumber = party.FullName;
-                            }
-                            else
-                            {
-                                strCaseNumber = party.LastName;
-                            }
-                        }
-                    }
                 }
             }
             catch (Exception e)

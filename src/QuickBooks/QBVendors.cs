@@ -362,7 +362,7 @@ namespace QBNeedles.QuickBooks
                 if (party.IsPerson) {
                   partyName = party.FullName;
                 } else {
-                    partyName = party.LastName; ;
+                    partyName = party.LastName;
                 }
 
                 // The package's vendor Name is limited to 41 characters here. For example, a
@@ -640,7 +640,7 @@ namespace QBNeedles.QuickBooks
                         // The link is posted before the party is removed from the name queue, and
                         // a refused post leaves the party queued.
                         NeedleAPIResponse linkResult = namesController.AddNameLink(nameItems);
-                        bool deleteResult = linkResult.IsSuccessStatusCode && namesController.DeleteNameQueue(nameList);
+                        if (linkResult.IsSuccessStatusCode) namesController.DeleteNameQueue(nameList);
                     }
                 }
                 else
@@ -1179,9 +1179,6 @@ namespace QBNeedles.QuickBooks
                                                     }
 
                                                     nameItem.Name.OnlineAccounts = new List<MdlEmail>();
-                                                    // emailType is computed but not read. The email's
-                                                    // Type is set directly from IsPerson below.
-                                                    string emailType = IsPerson ? "Personal" : "Business";
                                                     if (custRet.SelectSingleNode("./Email") != null)
                                                     {
                                                         MdlEmail objEmail = new MdlEmail
