@@ -140,21 +140,21 @@ namespace QBNeedles
                         var distinctFullNames = lstPayload.Select(st => st.CheckRequest?.Payee.FullName).Distinct();
                         foreach (var strPayeeName in distinctFullNames)
                         {
-                            var lstPayload2 = lstPayload.Where(st => st.CheckRequest?.Payee.FullName == strPayeeName);
+                            var lstPayeePayload = lstPayload.Where(st => st.CheckRequest?.Payee.FullName == strPayeeName);
                             List<MdlQBExpenseLines> lstExpenseLines = new List<MdlQBExpenseLines>();
                             List<MdlCheckPayload> lstKept = new List<MdlCheckPayload>();
                             string strPaymentValue = "";
-                            foreach (var objPayload in lstPayload2)
+                            foreach (var objPayload in lstPayeePayload)
                             {
                                 string strCreditAccount = string.Empty;
-                                string strPayeeName1 = string.Empty;
+                                string strRequestPayeeName = string.Empty;
                                 string strDebitAccount = string.Empty;
                                 string strPartyName = string.Empty;
                                 strPaymentValue = "";
                                 if (objPayload.CheckRequest != null)
                                 {
                                     strCreditAccount = objPayload.CreditAccountCode;
-                                    strPayeeName1 = objPayload.CheckRequest.Payee.FullName;
+                                    strRequestPayeeName = objPayload.CheckRequest.Payee.FullName;
                                     // Debit accounts from the queue are cut to 159 characters
                                     // before the check, but a mapped debit account from the
                                     // account links replaces this value without being cut.
@@ -196,7 +196,7 @@ namespace QBNeedles
                                 // party is skipped and stays in the queue, so it is retried on the
                                 // next run.
                                 if (string.IsNullOrEmpty(strPaymentValue) || string.IsNullOrEmpty(strCreditAccount) 
-                                    || string.IsNullOrEmpty(strPayeeName1) || string.IsNullOrEmpty(strDebitAccount) || string.IsNullOrEmpty(strPartyName))
+                                    || string.IsNullOrEmpty(strRequestPayeeName) || string.IsNullOrEmpty(strDebitAccount) || string.IsNullOrEmpty(strPartyName))
                                 {
                                     continue;
                                 }
@@ -537,8 +537,8 @@ namespace QBNeedles
                     AccountCodes = lstAccounts,
                     StaffPerson = Common.NeedleApiUser.UserId
                 });
-                Accounts objAccound = new Accounts();
-                objAccound.ExportAccounts(COARequest);
+                Accounts objAccounts = new Accounts();
+                objAccounts.ExportAccounts(COARequest);
                 QBConnection.EndQBSession();
 
                 //-- Checks
@@ -577,10 +577,10 @@ namespace QBNeedles
                             string strCase = check.CheckRequest.ValueItem.ContainsKey("Case") ? Convert.ToString(check.CheckRequest.ValueItem["Case"]) : "";
                             // The case field holds a JSON object stored as a string; only its Id
                             // is shown.
-                            IDictionary<string, string> case1 = JsonConvert.DeserializeObject<IDictionary<string, string>>(strCase);
-                            if (case1 != null)
+                            IDictionary<string, string> objCase = JsonConvert.DeserializeObject<IDictionary<string, string>>(strCase);
+                            if (objCase != null)
                             {
-                                chk.CaseId = case1.ContainsKey("Id") ? Convert.ToString(case1["Id"]) : "";
+                                chk.CaseId = objCase.ContainsKey("Id") ? Convert.ToString(objCase["Id"]) : "";
                             }
                         }
                         if (check.StaffPerson != null)
@@ -680,7 +680,7 @@ namespace QBNeedles
             }
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void btnSyncNow_Click(object sender, EventArgs e)
         {
             // Runs only when no sync is already in progress, so a second click while one is
             // running does nothing.

@@ -45,11 +45,11 @@ namespace QBNeedles
             // panel2: sync now
             this.panel2 = new Panel() { Dock = DockStyle.Bottom, Height = 36 };
             this.label2 = new Label() { AutoSize = true, Location = new Point(8, 11), Text = "Sync names, checks and deposits with QuickBooks now:" };
-            this.button1 = new Button() { Location = new Point(330, 6), Size = new Size(90, 25), Text = "Sync now" };
-            this.button1.Click += new System.EventHandler(this.button1_Click);
-            this.panel2.Controls.AddRange(new Control[] { this.label2, this.button1 });
+            this.btnSyncNow = new Button() { Location = new Point(330, 6), Size = new Size(90, 25), Text = "Sync now" };
+            this.btnSyncNow.Click += new System.EventHandler(this.btnSyncNow_Click);
+            this.panel2.Controls.AddRange(new Control[] { this.label2, this.btnSyncNow });
             this.toolTip1 = new ToolTip(this.components);
-            this.toolTip1.SetToolTip(this.button1, "Posts the queues and reads QuickBooks changes back, as the timer does");
+            this.toolTip1.SetToolTip(this.btnSyncNow, "Posts the queues and reads QuickBooks changes back, as the timer does");
 
             // repository items of the grids
             this.chkSelectItemCheckEdit = new RepositoryItemCheckEdit();

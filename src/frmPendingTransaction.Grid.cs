@@ -79,7 +79,7 @@ namespace QBNeedles
             try
             {
                 // A null cell value becomes an empty id.
-                string pId = gridViewChecks.GetFocusedRowCellValue("ValuePaymentId") == null ? "" : Convert.ToString(gridViewChecks.GetFocusedRowCellValue("ValuePaymentId"));
+                string paymentId = gridViewChecks.GetFocusedRowCellValue("ValuePaymentId") == null ? "" : Convert.ToString(gridViewChecks.GetFocusedRowCellValue("ValuePaymentId"));
                 if (MessageBox.Show("Do you want to delete selected record?", Common.ApplicationName, MessageBoxButtons.YesNo) == DialogResult.Yes)
                 {
                     Cursor = Cursors.WaitCursor;
@@ -90,10 +90,10 @@ namespace QBNeedles
                     updateFields.Add("CheckNumber", "DELETED");
                     updateFields.Add("IsDeleted", true);
                     Transactions trans = new Transactions();
-                    bool actTransaction = trans.UpdateCheck(updateFields, pId, Common.Settings.QBCompanyName);
+                    bool updated = trans.UpdateCheck(updateFields, paymentId, Common.Settings.QBCompanyName);
                     Cursor = Cursors.Default;
                     // The list is reloaded only when the update reports success.
-                    if (actTransaction)
+                    if (updated)
                         FillChecks();
 
                 }
@@ -142,14 +142,14 @@ namespace QBNeedles
         {
             try
             {
-                DevExpress.XtraEditors.HyperLinkEdit hypl = sender as DevExpress.XtraEditors.HyperLinkEdit;
-                if (hypl != null)
+                DevExpress.XtraEditors.HyperLinkEdit hyperLink = sender as DevExpress.XtraEditors.HyperLinkEdit;
+                if (hyperLink != null)
                 {
                     // This is an index into the data source rather than a visible row handle, so
                     // it still matches the list after sorting or filtering, as long as lstChecks
                     // is the list bound to the grid.
-                    int rowHandle = gridViewChecks.GetFocusedDataSourceRowIndex();
-                    MdlCheckView checkView = lstChecks[rowHandle];
+                    int rowIndex = gridViewChecks.GetFocusedDataSourceRowIndex();
+                    MdlCheckView checkView = lstChecks[rowIndex];
                     System.Diagnostics.Process.Start("https://cloud.needles.com/case/id," + checkView.CaseId);
                 }
             }
@@ -160,12 +160,12 @@ namespace QBNeedles
         {
             try
             {
-                DevExpress.XtraEditors.HyperLinkEdit hypl = sender as DevExpress.XtraEditors.HyperLinkEdit;
-                if (hypl != null)
+                DevExpress.XtraEditors.HyperLinkEdit hyperLink = sender as DevExpress.XtraEditors.HyperLinkEdit;
+                if (hyperLink != null)
                 {
-                    int rowHandle = gridViewDeposit.GetFocusedDataSourceRowIndex();
-                    MdlDepositView checkView = lstDeposit[rowHandle];
-                    System.Diagnostics.Process.Start("https://cloud.needles.com/case/id," + checkView.CaseId);
+                    int rowIndex = gridViewDeposit.GetFocusedDataSourceRowIndex();
+                    MdlDepositView depositView = lstDeposit[rowIndex];
+                    System.Diagnostics.Process.Start("https://cloud.needles.com/case/id," + depositView.CaseId);
                 }
             }
             catch (System.Exception) { }

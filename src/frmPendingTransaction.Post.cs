@@ -20,7 +20,7 @@ namespace QBNeedles
         #region BackgroundWorker Events
 
         /// <summary>
-        /// Runs on the UI thread after Sync. The posted count is taken before the rows are removed,
+        /// Runs on the UI thread after PostSelected. The posted count is taken before the rows are removed,
         /// and only the tab that was posted is refreshed.
         /// </summary>
         private void bgWorkerQBPost_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
@@ -77,7 +77,7 @@ namespace QBNeedles
         /// checks, 1 deposits, 2 names) and [1] is a sort column name or empty. Rows that post
         /// successfully are flagged IsPosted so the completion handler can remove them.
         /// </summary>
-        private bool Sync(DoWorkEventArgs e)
+        private bool PostSelected(DoWorkEventArgs e)
         {
             string[] arrString = (string[])e.Argument;
             // The tab index is stored in the field so the completion handler clears the same list
@@ -91,13 +91,13 @@ namespace QBNeedles
                 // Each posting opens an accounting session first. On an exception the catch ends
                 // it and logs the error, and the caller gets false.
                 QBConnection.StartQBSession(Common.Settings.QuickBooksFile);
-                Transactions objqbn = new Transactions();
+                Transactions objTransactions = new Transactions();
                 if (selectedTabIndex == 0)
                 {
                     QBChecks objQBChecks = new QBChecks();
                     List<string> lstIDs = new List<string>();
-                    MdlPostNewValueLink objNeedlesClass = new MdlPostNewValueLink();
-                    objNeedlesClass.valueExternalLinks = new List<MdlValueExternalLink>();
+                    MdlPostNewValueLink objValueLinks = new MdlPostNewValueLink();
+                    objValueLinks.valueExternalLinks = new List<MdlValueExternalLink>();
                     MdlUpdateCheckDeposit objUpdateCheckDeposit = new MdlUpdateCheckDeposit();
                     objUpdateCheckDeposit.ItemsToUpdate = new List<MdlItemsToUpdate>();
 
@@ -160,8 +160,8 @@ namespace QBNeedles
                             // The header payload and the progress index both come from the first
                             // request of the payee group. The other requests add only their
                             // expense lines to that check.
-                            var _CountIndex = lstChecks.IndexOf(selectedChecks.ToList()[0]);
-                            MdlValueExternalLink objExternalLink = objQBChecks.QBAddUpdateCheck(selectedChecks.ToList()[0].CheckPayload, objQBExpLines, "", bgWorkerQBPost, _CountIndex);
+                            var rowIndex = lstChecks.IndexOf(selectedChecks.ToList()[0]);
+                            MdlValueExternalLink objExternalLink = objQBChecks.QBAddUpdateCheck(selectedChecks.ToList()[0].CheckPayload, objQBExpLines, "", bgWorkerQBPost, rowIndex);
                             // A null link means this check was not posted. Its requests stay
                             // selected and unposted, so they remain in the queue and in the grid.
                             if (objExternalLink != null)
@@ -173,7 +173,7 @@ namespace QBNeedles
                                     // One check backs several requests, so its link is copied once
                                     // per request. Only ValuePayment changes, and ExtProgramType
                                     // is fixed at QBSDK.
-                                    objNeedlesClass.valueExternalLinks.Add(new MdlValueExternalLink()
+                                    objValueLinks.valueExternalLinks.Add(new MdlValueExternalLink()
                                     {
                                         LinkType = objExternalLink.LinkType,
                                         EditSequenceKey = objExternalLink.EditSequenceKey,
@@ -235,13 +235,13 @@ namespace QBNeedles
 
                             // The row's position in the full list is handed to the poster together
                             // with the worker so it can report progress for that row.
-                            var _CountIndex = lstChecks.IndexOf(chkRow);
-                            MdlValueExternalLink objExternalLink = objQBChecks.QBAddUpdateCheck(chkRow.CheckPayload, objQBExpLines, "", bgWorkerQBPost, _CountIndex);
+                            var rowIndex = lstChecks.IndexOf(chkRow);
+                            MdlValueExternalLink objExternalLink = objQBChecks.QBAddUpdateCheck(chkRow.CheckPayload, objQBExpLines, "", bgWorkerQBPost, rowIndex);
                             if (objExternalLink != null)
                             {
                                 chkRow.IsPosted = true;
                                 chkRow.IsSelected = false;
-                                objNeedlesClass.valueExternalLinks.Add(objExternalLink);
+                                objValueLinks.valueExternalLinks.Add(objExternalLink);
                                 lstIDs.Add(chkRow.Id);
                                 objUpdateCheckDeposit.ItemsToUpdate.Add(new MdlItemsToUpdate()
                                 {
@@ -255,15 +255,15 @@ namespace QBNeedles
                     }
 
                     //Update value links for each processed value in Needles database
-                    if (objNeedlesClass.valueExternalLinks.Count() > 0)
+                    if (objValueLinks.valueExternalLinks.Count() > 0)
                     {
-                        objqbn.UpdateValueLink(objNeedlesClass);
+                        objTransactions.UpdateValueLink(objValueLinks);
                     }
 
                     //Delete posted values from the Needles check queue
                     if (lstIDs.Count() > 0)
                     {
-                        objqbn.DeleteCheckQueue(lstIDs);
+                        objTransactions.DeleteCheckQueue(lstIDs);
                     }
 
                     //Update check details in Needles
@@ -271,7 +271,7 @@ namespace QBNeedles
                     {
                         // false marks these items as checks; the deposit branch passes true for
                         // the same call.
-                        objqbn.UpdateCheckDeposit(objUpdateCheckDeposit, false);
+                        objTransactions.UpdateCheckDeposit(objUpdateCheckDeposit, false);
                     }
                     // Saving here keeps any preferences changed above, even when nothing was
                     // posted.
@@ -281,8 +281,8 @@ namespace QBNeedles
                 {
                     QBDeposits objQBDeposits = new QBDeposits();
                     List<string> lstIDs = new List<string>();
-                    MdlPostNewValueLink objNeedlesClass = new MdlPostNewValueLink();
-                    objNeedlesClass.valueExternalLinks = new List<MdlValueExternalLink>();
+                    MdlPostNewValueLink objValueLinks = new MdlPostNewValueLink();
+                    objValueLinks.valueExternalLinks = new List<MdlValueExternalLink>();
                     MdlUpdateCheckDeposit objUpdateCheckDeposit = new MdlUpdateCheckDeposit();
                     objUpdateCheckDeposit.ItemsToUpdate = new List<MdlItemsToUpdate>();
 
@@ -307,19 +307,19 @@ namespace QBNeedles
                             }
                         }
 
-                        var _CountIndex = lstDeposit.IndexOf(dptRow);
+                        var rowIndex = lstDeposit.IndexOf(dptRow);
                         // A deposit's debit account goes on the payload header, and its credit
                         // account and check number go on the request.
                         dptRow.DepositPayload.DebitAccountCode = dptRow.DebitAccount;
                         dptRow.DepositPayload.DepositRequest.CreditAccount = dptRow.CreditAccount;
                         dptRow.DepositPayload.DepositRequest.CheckNumber = dptRow.CheckNo;
                         
-                        MdlValueExternalLink objExternalLink = objQBDeposits.QBAddUpdateDeposit(dptRow.DepositPayload, "", bgWorkerQBPost, _CountIndex);
+                        MdlValueExternalLink objExternalLink = objQBDeposits.QBAddUpdateDeposit(dptRow.DepositPayload, "", bgWorkerQBPost, rowIndex);
                         if (objExternalLink != null)
                         {
                             dptRow.IsPosted = true;
                             dptRow.IsSelected = false;
-                            objNeedlesClass.valueExternalLinks.Add(objExternalLink);
+                            objValueLinks.valueExternalLinks.Add(objExternalLink);
                             lstIDs.Add(dptRow.Id);
 
                             objUpdateCheckDeposit.ItemsToUpdate.Add(new MdlItemsToUpdate()
@@ -333,28 +333,28 @@ namespace QBNeedles
                     }
 
                     //Update value links for each processed value in Needles database
-                    if (objNeedlesClass.valueExternalLinks.Count() > 0)
+                    if (objValueLinks.valueExternalLinks.Count() > 0)
                     {
-                        objqbn.UpdateValueLink(objNeedlesClass);
+                        objTransactions.UpdateValueLink(objValueLinks);
                     }
 
                     //Delete posted values from the Needles deposit queue
                     if (lstIDs.Count() > 0)
                     {
-                        objqbn.DeleteDepositQueue(lstIDs);
+                        objTransactions.DeleteDepositQueue(lstIDs);
                     }
 
                     //Update deposit details in Needles
                     if (objUpdateCheckDeposit.ItemsToUpdate.Count() > 0)
                     {
                         // true marks these items as deposits.
-                        objqbn.UpdateCheckDeposit(objUpdateCheckDeposit, true);
+                        objTransactions.UpdateCheckDeposit(objUpdateCheckDeposit, true);
                     }
                     AppSettings.SaveSettings();
                 }
                 else if (selectedTabIndex == 2)
                 {
-                    Names objNeedlesClass = new Names();
+                    Names objNames = new Names();
                     QBCustomers objQBCustomers = new QBCustomers();
                     QBVendors objQBVendors = new QBVendors();
                     List<string> lstIDs = new List<string>();
@@ -364,7 +364,7 @@ namespace QBNeedles
                     var selectedNames = lstNames.Where(st => st.IsSelected);
                     foreach (var nameRow in selectedNames)
                     {
-                        var _CountIndex = lstNames.IndexOf(nameRow);
+                        var rowIndex = lstNames.IndexOf(nameRow);
                         // Rows with no party data are skipped and stay selected.
                         if (nameRow.NamePayload.NameBasicWithProvider != null)
                         {
@@ -377,7 +377,7 @@ namespace QBNeedles
                                 if (nameRow.NamePayload.CaseBasic == null)
                                 {
                                     //no case: add as a vendor
-                                    MdlNameExternalLink nameExternalLink = objQBVendors.QBAddUpdateVendor(objParty, "", bgWorkerQBPost, _CountIndex);
+                                    MdlNameExternalLink nameExternalLink = objQBVendors.QBAddUpdateVendor(objParty, "", bgWorkerQBPost, rowIndex);
                                     if (nameExternalLink != null)
                                     {
                                         nameRow.IsPosted = true;
@@ -389,7 +389,7 @@ namespace QBNeedles
                                 else
                                 {
                                     //case present: add as a customer
-                                    MdlNameExternalLink nameExternalLink = objQBCustomers.QBAddUpdateCustomer(objParty, "", bgWorkerQBPost, _CountIndex);
+                                    MdlNameExternalLink nameExternalLink = objQBCustomers.QBAddUpdateCustomer(objParty, "", bgWorkerQBPost, rowIndex);
                                     if (nameExternalLink != null)
                                     {
                                         nameRow.IsPosted = true;
@@ -406,7 +406,7 @@ namespace QBNeedles
                                 {
                                     if (nameRow.NamePayload.NameExternalLink.LinkType == (int)LinkType.Customer)
                                     {
-                                        MdlNameExternalLink nameExternalLink = objQBCustomers.QBAddUpdateCustomer(objParty, nameRow.NamePayload.NameExternalLink.ExternalObjectId, bgWorkerQBPost, _CountIndex);
+                                        MdlNameExternalLink nameExternalLink = objQBCustomers.QBAddUpdateCustomer(objParty, nameRow.NamePayload.NameExternalLink.ExternalObjectId, bgWorkerQBPost, rowIndex);
                                         if (nameExternalLink != null)
                                         {
                                             nameRow.IsPosted = true;
@@ -417,7 +417,7 @@ namespace QBNeedles
                                     }
                                     else if (nameRow.NamePayload.NameExternalLink.LinkType == (int)LinkType.Vendor)
                                     {
-                                        MdlNameExternalLink nameExternalLink = objQBVendors.QBAddUpdateVendor(objParty, nameRow.NamePayload.NameExternalLink.ExternalObjectId, bgWorkerQBPost, _CountIndex);
+                                        MdlNameExternalLink nameExternalLink = objQBVendors.QBAddUpdateVendor(objParty, nameRow.NamePayload.NameExternalLink.ExternalObjectId, bgWorkerQBPost, rowIndex);
                                         if (nameExternalLink != null)
                                         {
                                             nameRow.IsPosted = true;
@@ -435,12 +435,12 @@ namespace QBNeedles
                     // account preference or settings save on this tab.
                     if (objMdlPostNewNameLink.nameExternalLinks.Count() > 0)
                     {
-                        objNeedlesClass.AddNameLink(objMdlPostNewNameLink);
+                        objNames.AddNameLink(objMdlPostNewNameLink);
                     }
 
                     if (lstIDs.Count() > 0)
                     {
-                        objNeedlesClass.DeleteNameQueue(lstIDs);
+                        objNames.DeleteNameQueue(lstIDs);
                     }
                 }
                 status = true;

@@ -105,7 +105,7 @@ namespace QBNeedles
         ToolTip toolTip1;
         BackgroundWorker bgWorkerTimer;
         BackgroundWorker bgWorker;
-        Button button1;
+        Button btnSyncNow;
         Button btnCheckNext;
         Button btnCheckPrev;
         Button btnDepositPrev;
@@ -682,13 +682,13 @@ namespace QBNeedles
         }
 
         /// <summary>
-        /// Any exception from Sync is logged and reported as a cancelled run through e.Cancel.
+        /// Any exception from PostSelected is logged and reported as a cancelled run through e.Cancel.
         /// </summary>
         private void bgWorkerQBPost_DoWork(object sender, DoWorkEventArgs e)
         {
             try
             {
-                this.Sync(e);                
+                this.PostSelected(e);                
             }
             catch (Exception ex)
             {

@@ -395,11 +395,11 @@ namespace QBNeedles.Tests
             Assert.Equal(new[] { "l2" }, ApiList("NameLinks").Select(l => (string)l["Id"]));
         }
 
-        /// <summary> Presses Sync now (button1) and waits for the sync to end. </summary>
+        /// <summary> Presses Sync now (btnSyncNow) and waits for the sync to end. </summary>
         private void SyncNow()
         {
             Main = Main ?? new frmPendingTransaction();
-            RunWorker("bgWorkerTimer", () => Press("button1_Click"));
+            RunWorker("bgWorkerTimer", () => Press("btnSyncNow_Click"));
         }
 
         /// <summary> Picks an account in the lookup as a user does; returns the accounts it listed. </summary>
