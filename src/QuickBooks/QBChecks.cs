@@ -539,7 +539,7 @@ namespace QBNeedles.QuickBooks
         {
             // Returns 1 once at least one page comes back with a non-negative status, and 0 if
             // none does or an exception stops the loop.
-            int strStatus = 0;
+            int status = 0;
             try
             {
                 // The first request uses iterator Start. Later pages send Continue with the
@@ -641,7 +641,7 @@ namespace QBNeedles.QuickBooks
                                 // name.
                                 objPaymnt.UpdateCheck(valueItems, txnId, Common.Settings.QBCompanyName);                                
                             }
-                            strStatus = 1;
+                            status = 1;
                         }
                     }
                 }
@@ -651,7 +651,7 @@ namespace QBNeedles.QuickBooks
             {
                 Common.Log.Error(e);
             }
-            return strStatus;
+            return status;
         }
 
         /// <summary>

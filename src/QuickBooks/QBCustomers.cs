@@ -326,7 +326,7 @@ namespace QBNeedles.QuickBooks
         /// </summary>
         public int CustomerQuery(string strLastRun)
         {
-            int customerCount = 0;
+            int status = 0;
             try
             {
                 string iterator = "Start";
@@ -374,14 +374,14 @@ namespace QBNeedles.QuickBooks
                             Common.Log.Info("API Response Unlink: " + unlinkResult.StatusCode.ToString());
                         }
                     }
-                    customerCount = 1;
+                    status = 1;
                 } while (Convert.ToInt32(iteratorRemainingCount) > 0);
             }
             catch (Exception err)
             {
                 Common.Log.Error(err);
             }
-            return customerCount;
+            return status;
         }
 
         /// <summary>

@@ -29,20 +29,20 @@ namespace QBNeedles.QuickBooks
                 qbXML.AppendChild(qbXMLMsgsRq);
                 qbXMLMsgsRq.SetAttribute("onError", "stopOnError");
 
-                XmlElement qbDRq = doc.CreateElement("DepositQueryRq");
-                qbXMLMsgsRq.AppendChild(qbDRq);
+                XmlElement depositQueryRq = doc.CreateElement("DepositQueryRq");
+                qbXMLMsgsRq.AppendChild(depositQueryRq);
 
                 // Deposits are transactions, so the id passed in is a TxnID.
-                qbDRq.AppendChild(MakeSimpleElem(doc, "TxnID", Id));
-                qbDRq.AppendChild(MakeSimpleElem(doc, "IncludeRetElement", "TxnID"));
-                qbDRq.AppendChild(MakeSimpleElem(doc, "IncludeRetElement", "EditSequence"));
-                qbDRq.AppendChild(MakeSimpleElem(doc, "IncludeRetElement", "Name"));
-                qbDRq.AppendChild(MakeSimpleElem(doc, "IncludeRetElement", "FullName"));
-                qbDRq.AppendChild(MakeSimpleElem(doc, "IncludeRetElement", "IsActive"));
-                qbDRq.AppendChild(MakeSimpleElem(doc, "IncludeRetElement", "CompanyName"));
-                qbDRq.AppendChild(MakeSimpleElem(doc, "IncludeRetElement", "FirstName"));
-                qbDRq.AppendChild(MakeSimpleElem(doc, "IncludeRetElement", "MiddleName"));
-                qbDRq.AppendChild(MakeSimpleElem(doc, "IncludeRetElement", "LastName"));
+                depositQueryRq.AppendChild(MakeSimpleElem(doc, "TxnID", Id));
+                depositQueryRq.AppendChild(MakeSimpleElem(doc, "IncludeRetElement", "TxnID"));
+                depositQueryRq.AppendChild(MakeSimpleElem(doc, "IncludeRetElement", "EditSequence"));
+                depositQueryRq.AppendChild(MakeSimpleElem(doc, "IncludeRetElement", "Name"));
+                depositQueryRq.AppendChild(MakeSimpleElem(doc, "IncludeRetElement", "FullName"));
+                depositQueryRq.AppendChild(MakeSimpleElem(doc, "IncludeRetElement", "IsActive"));
+                depositQueryRq.AppendChild(MakeSimpleElem(doc, "IncludeRetElement", "CompanyName"));
+                depositQueryRq.AppendChild(MakeSimpleElem(doc, "IncludeRetElement", "FirstName"));
+                depositQueryRq.AppendChild(MakeSimpleElem(doc, "IncludeRetElement", "MiddleName"));
+                depositQueryRq.AppendChild(MakeSimpleElem(doc, "IncludeRetElement", "LastName"));
 
                 string qbXMLOut = doc.OuterXml;
                 string response = QBConnection.ProcessRequest(qbXMLOut);
@@ -52,19 +52,19 @@ namespace QBNeedles.QuickBooks
                 XmlNodeList qbDepositRsList = xmlResp.GetElementsByTagName("DepositQueryRs");
                 if (qbDepositRsList.Count == 1)
                 {
-                    XmlNode qbDepositRet = qbDepositRsList.Item(0);
-                    XmlAttributeCollection qbStatusAttribList = qbDepositRet.Attributes;
+                    XmlNode qbDepositRs = qbDepositRsList.Item(0);
+                    XmlAttributeCollection qbStatusAttribList = qbDepositRs.Attributes;
 
                     string statusCode = qbStatusAttribList.GetNamedItem("statusCode").Value;
                     string statusSeverity = qbStatusAttribList.GetNamedItem("statusSeverity").Value;
                     string statusMessage = qbStatusAttribList.GetNamedItem("statusMessage").Value;
-                    Common.ApplicationLog(qbDepositRet.Name + " - " + statusCode, statusMessage, statusSeverity);
+                    Common.ApplicationLog(qbDepositRs.Name + " - " + statusCode, statusMessage, statusSeverity);
 
                     // A status of zero or higher counts as found. A deposit has no Name or
                     // FullName of its own; its TxnID is kept in ListID.
                     if (!(Convert.ToInt32(statusCode) < 0))
                     {
-                        XmlNodeList depositRetNodeList = qbDepositRet.SelectNodes("//DepositRet");
+                        XmlNodeList depositRetNodeList = qbDepositRs.SelectNodes("//DepositRet");
                         for (int i = 0; i < depositRetNodeList.Count; i++)
                         {
                             depositEntity = new MdlQBEntity();
@@ -155,16 +155,16 @@ namespace QBNeedles.QuickBooks
                 // The add and modify requests share the same builder. A modify request must carry
                 // TxnID and EditSequence first, which is why those are added before every other
                 // field.
-                XmlElement qbDepAdd = doc.CreateElement(bUpdate ? "DepositModRq" : "DepositAddRq");
-                qbXMLMsgsRq.AppendChild(qbDepAdd);
+                XmlElement qbDepRq = doc.CreateElement(bUpdate ? "DepositModRq" : "DepositAddRq");
+                qbXMLMsgsRq.AppendChild(qbDepRq);
 
-                XmlElement qbDepins = doc.CreateElement(bUpdate ? "DepositMod" : "DepositAdd");
-                qbDepAdd.AppendChild(qbDepins);
+                XmlElement qbDeposit = doc.CreateElement(bUpdate ? "DepositMod" : "DepositAdd");
+                qbDepRq.AppendChild(qbDeposit);
 
                 if (bUpdate)
                 {
-                    qbDepins.AppendChild(MakeSimpleElem(doc, "TxnID", qbTxnId));
-                    qbDepins.AppendChild(MakeSimpleElem(doc, "EditSequence", qbEditSequence));
+                    qbDeposit.AppendChild(MakeSimpleElem(doc, "TxnID", qbTxnId));
+                    qbDeposit.AppendChild(MakeSimpleElem(doc, "EditSequence", qbEditSequence));
                 }
 
                 // QuickBooks Deposit Account
@@ -174,7 +174,7 @@ namespace QBNeedles.QuickBooks
                 depAccount = Common.Truncate(depAccount.Trim(), 159);
 
                 XmlElement qbDepositToAcctRef = doc.CreateElement("DepositToAccountRef");
-                qbDepins.AppendChild(qbDepositToAcctRef);
+                qbDeposit.AppendChild(qbDepositToAcctRef);
                 qbDepositToAcctRef.AppendChild(MakeSimpleElem(doc, "FullName", depAccount));
 
                 string memo = "";
@@ -189,7 +189,7 @@ namespace QBNeedles.QuickBooks
                 // takes the Memo branch.
                 memo += (deposit.DepositRequest != null ? deposit.DepositRequest.Memo : "");
                 memo = Common.Truncate(memo.Trim(), 4000);
-                qbDepins.AppendChild(MakeSimpleElem(doc, "Memo", memo));
+                qbDeposit.AppendChild(MakeSimpleElem(doc, "Memo", memo));
 
 
                 // Vendor (PAYOR)
@@ -210,7 +210,7 @@ namespace QBNeedles.QuickBooks
                 double amount = deposit.DepositRequest.Amount;
 
                 XmlElement qbDepLine = doc.CreateElement(bUpdate ? "DepositLineMod" : "DepositLineAdd");
-                qbDepins.AppendChild(qbDepLine);
+                qbDeposit.AppendChild(qbDepLine);
 
                 if (bUpdate)
                     qbDepLine.AppendChild(MakeSimpleElem(doc, "TxnLineID", "-1"));
@@ -236,9 +236,9 @@ namespace QBNeedles.QuickBooks
                 }
 
                 // Line account and memo
-                XmlElement accEpmtRef = doc.CreateElement("AccountRef");
-                qbDepLine.AppendChild(accEpmtRef);
-                accEpmtRef.AppendChild(MakeSimpleElem(doc, "FullName", creditAccount));
+                XmlElement qbAccountRef = doc.CreateElement("AccountRef");
+                qbDepLine.AppendChild(qbAccountRef);
+                qbAccountRef.AppendChild(MakeSimpleElem(doc, "FullName", creditAccount));
 
                 // The line memo is the same text as the header memo, so both carry the case
                 // number, party name and memo.
@@ -272,8 +272,8 @@ namespace QBNeedles.QuickBooks
                     qbDepRsList = xmlResp.GetElementsByTagName("DepositAddRs");
                 if (qbDepRsList.Count == 1)
                 {
-                    XmlNode qbDepRet = qbDepRsList.Item(0);
-                    XmlAttributeCollection qbStatusAttribList = qbDepRet.Attributes;
+                    XmlNode qbDepRs = qbDepRsList.Item(0);
+                    XmlAttributeCollection qbStatusAttribList = qbDepRs.Attributes;
 
                     string statusCode = qbStatusAttribList.GetNamedItem("statusCode").Value;
                     string statusSeverity = qbStatusAttribList.GetNamedItem("statusSeverity").Value;
@@ -380,12 +380,12 @@ namespace QBNeedles.QuickBooks
                                 bgWorker.ReportProgress(index, statusMessage);
                             }
                         }
-                        else if (qbDepRet.SelectSingleNode("DepositRet") != null)
+                        else if (qbDepRs.SelectSingleNode("DepositRet") != null)
                         {
                             // Status 0, or a warning, with the deposit saved. The leading //
                             // searches the whole response document, not just this result. With
                             // several DepositRet nodes, the link for the last one wins.
-                            XmlNodeList depositRetNodeList = qbDepRet.SelectNodes("//DepositRet");
+                            XmlNodeList depositRetNodeList = qbDepRs.SelectNodes("//DepositRet");
                             for (int i = 0; i < depositRetNodeList.Count; i++)
                             {
                                 XmlNode depositRetNode = depositRetNodeList.Item(i);

@@ -36,13 +36,13 @@ namespace QBNeedles.QuickBooks
                 // stopOnError makes the package stop at the first failing request. There is only
                 // one request here, but the attribute keeps every request built the same way.
                 qbXMLMsgsRq.SetAttribute("onError", "stopOnError");
-                XmlElement custQueryRq = inputXmlDoc.CreateElement("VendorQueryRq");
-                qbXMLMsgsRq.AppendChild(custQueryRq);
+                XmlElement vendorQueryRq = inputXmlDoc.CreateElement("VendorQueryRq");
+                qbXMLMsgsRq.AppendChild(vendorQueryRq);
                 // The trimmed value is tested and sent, so "  Smith " filters on "Smith".
                 if (!string.IsNullOrEmpty(searchName.Trim()))
                 {
                     XmlElement nameFilter = inputXmlDoc.CreateElement("NameFilter");
-                    custQueryRq.AppendChild(nameFilter);
+                    vendorQueryRq.AppendChild(nameFilter);
                     nameFilter.AppendChild(MakeSimpleElem(inputXmlDoc, "MatchCriterion", "Contains"));
                     nameFilter.AppendChild(MakeSimpleElem(inputXmlDoc, "Name", searchName.Trim()));
                 }
@@ -50,32 +50,32 @@ namespace QBNeedles.QuickBooks
                 // IncludeRetElement limits the returned VendorRet to these fields. Any field read
                 // below must be listed here, or the node will be absent. ListID, EditSequence and
                 // Name are read without a null check, so they must stay in this list.
-                custQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "ListID"));
-                custQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "EditSequence"));
-                custQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "Name"));
-                custQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "IsActive"));
-                custQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "CompanyName"));
-                custQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "FirstName"));
-                custQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "MiddleName"));
-                custQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "LastName"));
+                vendorQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "ListID"));
+                vendorQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "EditSequence"));
+                vendorQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "Name"));
+                vendorQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "IsActive"));
+                vendorQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "CompanyName"));
+                vendorQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "FirstName"));
+                vendorQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "MiddleName"));
+                vendorQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "LastName"));
 
                 string inputXMLString = inputXmlDoc.OuterXml;
                 string qbResponse = QBConnection.ProcessRequest(inputXMLString);
                 XmlDocument outputXMLDoc = new XmlDocument();
                 outputXMLDoc.LoadXml(qbResponse);
-                XmlNodeList qbXMLCustQueryRsList = outputXMLDoc.GetElementsByTagName("VendorQueryRs");
+                XmlNodeList qbXMLVendorQueryRsList = outputXMLDoc.GetElementsByTagName("VendorQueryRs");
                 // Exactly one VendorQueryRs is expected, because only one request is sent. Any
                 // other count leaves the result empty, and no error is raised.
-                if (qbXMLCustQueryRsList.Count == 1)
+                if (qbXMLVendorQueryRsList.Count == 1)
                 {
-                    XmlNode qbXMLCustQueryRs = qbXMLCustQueryRsList.Item(0);
-                    XmlAttributeCollection outputAttrColl = qbXMLCustQueryRs.Attributes;
+                    XmlNode qbXMLVendorQueryRs = qbXMLVendorQueryRsList.Item(0);
+                    XmlAttributeCollection outputAttrColl = qbXMLVendorQueryRs.Attributes;
                     string retStatusCode = outputAttrColl.GetNamedItem("statusCode").Value;
                     string retStatusSeverity = outputAttrColl.GetNamedItem("statusSeverity").Value;
                     string retStatusMessage = outputAttrColl.GetNamedItem("statusMessage").Value;
                     // Every response is logged with its element name and status code, such as
                     // "VendorQueryRs - 0", before the code is checked.
-                    Common.ApplicationLog(qbXMLCustQueryRs.Name + " - " + retStatusCode, retStatusMessage, retStatusSeverity);
+                    Common.ApplicationLog(qbXMLVendorQueryRs.Name + " - " + retStatusCode, retStatusMessage, retStatusSeverity);
                     // Negative codes are errors. Zero and positive codes (warnings or
                     // informational results) are still parsed, so a query that finds nothing still
                     // falls through with an empty list.
@@ -83,41 +83,41 @@ namespace QBNeedles.QuickBooks
                     {
                         // The leading // searches the whole response document, not just this node.
                         // This is safe only because the response holds a single VendorQueryRs.
-                        XmlNodeList custRetNodeList = qbXMLCustQueryRs.SelectNodes("//VendorRet");
-                        for (int cnt = 0; cnt < custRetNodeList.Count; cnt++)
+                        XmlNodeList vendorRetNodeList = qbXMLVendorQueryRs.SelectNodes("//VendorRet");
+                        for (int cnt = 0; cnt < vendorRetNodeList.Count; cnt++)
                         {
                             MdlQBEntity vendor = new MdlQBEntity();
-                            XmlNode custRet = custRetNodeList.Item(cnt);
+                            XmlNode vendorRet = vendorRetNodeList.Item(cnt);
                             vendor.EntityType = "Vendor";
-                            vendor.ListID = custRet.SelectSingleNode("./ListID").InnerText;
-                            vendor.EditSequence = custRet.SelectSingleNode("./EditSequence").InnerText;
-                            vendor.Name = custRet.SelectSingleNode("./Name").InnerText;
+                            vendor.ListID = vendorRet.SelectSingleNode("./ListID").InnerText;
+                            vendor.EditSequence = vendorRet.SelectSingleNode("./EditSequence").InnerText;
+                            vendor.Name = vendorRet.SelectSingleNode("./Name").InnerText;
                             // FullName is filled from Name because FullName is not requested in
                             // IncludeRetElement.
-                            vendor.FullName = custRet.SelectSingleNode("./Name").InnerText;
+                            vendor.FullName = vendorRet.SelectSingleNode("./Name").InnerText;
                             // The optional fields are copied only when present, so absent ones
                             // keep whatever MdlQBEntity defaults to.
-                            if (custRet.SelectSingleNode("./IsActive") != null)
+                            if (vendorRet.SelectSingleNode("./IsActive") != null)
                             {
                                 // Convert.ToBoolean accepts "true"/"false" in any case. Other text
                                 // throws, and the catch below rethrows it to the caller.
-                                vendor.IsActive = Convert.ToBoolean(custRet.SelectSingleNode("./IsActive").InnerText);
+                                vendor.IsActive = Convert.ToBoolean(vendorRet.SelectSingleNode("./IsActive").InnerText);
                             }
-                            if (custRet.SelectSingleNode("./CompanyName") != null)
+                            if (vendorRet.SelectSingleNode("./CompanyName") != null)
                             {
-                                vendor.CompanyName = custRet.SelectSingleNode("./CompanyName").InnerText;
+                                vendor.CompanyName = vendorRet.SelectSingleNode("./CompanyName").InnerText;
                             }
-                            if (custRet.SelectSingleNode("./FirstName") != null)
+                            if (vendorRet.SelectSingleNode("./FirstName") != null)
                             {
-                                vendor.FirstName = custRet.SelectSingleNode("./FirstName").InnerText;
+                                vendor.FirstName = vendorRet.SelectSingleNode("./FirstName").InnerText;
                             }
-                            if (custRet.SelectSingleNode("./MiddleName") != null)
+                            if (vendorRet.SelectSingleNode("./MiddleName") != null)
                             {
-                                vendor.MiddleName = custRet.SelectSingleNode("./MiddleName").InnerText;
+                                vendor.MiddleName = vendorRet.SelectSingleNode("./MiddleName").InnerText;
                             }
-                            if (custRet.SelectSingleNode("./LastName") != null)
+                            if (vendorRet.SelectSingleNode("./LastName") != null)
                             {
-                                vendor.LastName = custRet.SelectSingleNode("./LastName").InnerText;
+                                vendor.LastName = vendorRet.SelectSingleNode("./LastName").InnerText;
                             }
                             qbVendors.Add(vendor);
                         }
@@ -150,66 +150,66 @@ namespace QBNeedles.QuickBooks
                 XmlElement qbXMLMsgsRq = inputXmlDoc.CreateElement("QBXMLMsgsRq");
                 qbXML.AppendChild(qbXMLMsgsRq);
                 qbXMLMsgsRq.SetAttribute("onError", "stopOnError");
-                XmlElement custQueryRq = inputXmlDoc.CreateElement("VendorQueryRq");
-                qbXMLMsgsRq.AppendChild(custQueryRq);
+                XmlElement vendorQueryRq = inputXmlDoc.CreateElement("VendorQueryRq");
+                qbXMLMsgsRq.AppendChild(vendorQueryRq);
                 // A ListID filter matches at most one record, so the loop below normally runs
                 // once.
-                custQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "ListID", Id));
-                custQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "ListID"));
-                custQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "EditSequence"));
-                custQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "Name"));
-                custQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "IsActive"));
-                custQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "CompanyName"));
-                custQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "FirstName"));
-                custQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "MiddleName"));
-                custQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "LastName"));
+                vendorQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "ListID", Id));
+                vendorQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "ListID"));
+                vendorQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "EditSequence"));
+                vendorQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "Name"));
+                vendorQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "IsActive"));
+                vendorQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "CompanyName"));
+                vendorQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "FirstName"));
+                vendorQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "MiddleName"));
+                vendorQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "LastName"));
 
                 string inputXMLString = inputXmlDoc.OuterXml;
                 string qbResponse = QBConnection.ProcessRequest(inputXMLString);
                 XmlDocument outputXMLDoc = new XmlDocument();
                 outputXMLDoc.LoadXml(qbResponse);
-                XmlNodeList qbXMLCustQueryRsList = outputXMLDoc.GetElementsByTagName("VendorQueryRs");
-                if (qbXMLCustQueryRsList.Count == 1)
+                XmlNodeList qbXMLVendorQueryRsList = outputXMLDoc.GetElementsByTagName("VendorQueryRs");
+                if (qbXMLVendorQueryRsList.Count == 1)
                 {
-                    XmlNode qbXMLCustQueryRs = qbXMLCustQueryRsList.Item(0);
-                    XmlAttributeCollection outputAttrColl = qbXMLCustQueryRs.Attributes;
+                    XmlNode qbXMLVendorQueryRs = qbXMLVendorQueryRsList.Item(0);
+                    XmlAttributeCollection outputAttrColl = qbXMLVendorQueryRs.Attributes;
                     string retStatusCode = outputAttrColl.GetNamedItem("statusCode").Value;
                     string retStatusSeverity = outputAttrColl.GetNamedItem("statusSeverity").Value;
                     string retStatusMessage = outputAttrColl.GetNamedItem("statusMessage").Value;
-                    Common.ApplicationLog(qbXMLCustQueryRs.Name + " - " + retStatusCode, retStatusMessage, retStatusSeverity);
+                    Common.ApplicationLog(qbXMLVendorQueryRs.Name + " - " + retStatusCode, retStatusMessage, retStatusSeverity);
                     if (Convert.ToInt32(retStatusCode) >= 0)
                     {
-                        XmlNodeList custRetNodeList = qbXMLCustQueryRs.SelectNodes("//VendorRet");
+                        XmlNodeList vendorRetNodeList = qbXMLVendorQueryRs.SelectNodes("//VendorRet");
                         // Each pass replaces vendor, so if several VendorRet nodes came back, only
                         // the last one would be returned.
-                        for (int cnt = 0; cnt < custRetNodeList.Count; cnt++)
+                        for (int cnt = 0; cnt < vendorRetNodeList.Count; cnt++)
                         {
                             vendor = new MdlQBEntity();
-                            XmlNode custRet = custRetNodeList.Item(cnt);
+                            XmlNode vendorRet = vendorRetNodeList.Item(cnt);
                             vendor.EntityType = "Vendor";
-                            vendor.ListID = custRet.SelectSingleNode("./ListID").InnerText;
-                            vendor.EditSequence = custRet.SelectSingleNode("./EditSequence").InnerText;
-                            vendor.Name = custRet.SelectSingleNode("./Name").InnerText;
-                            vendor.FullName = custRet.SelectSingleNode("./Name").InnerText;
-                            if (custRet.SelectSingleNode("./IsActive") != null)
+                            vendor.ListID = vendorRet.SelectSingleNode("./ListID").InnerText;
+                            vendor.EditSequence = vendorRet.SelectSingleNode("./EditSequence").InnerText;
+                            vendor.Name = vendorRet.SelectSingleNode("./Name").InnerText;
+                            vendor.FullName = vendorRet.SelectSingleNode("./Name").InnerText;
+                            if (vendorRet.SelectSingleNode("./IsActive") != null)
                             {
-                                vendor.IsActive = Convert.ToBoolean(custRet.SelectSingleNode("./IsActive").InnerText);
+                                vendor.IsActive = Convert.ToBoolean(vendorRet.SelectSingleNode("./IsActive").InnerText);
                             }
-                            if (custRet.SelectSingleNode("./CompanyName") != null)
+                            if (vendorRet.SelectSingleNode("./CompanyName") != null)
                             {
-                                vendor.CompanyName = custRet.SelectSingleNode("./CompanyName").InnerText;
+                                vendor.CompanyName = vendorRet.SelectSingleNode("./CompanyName").InnerText;
                             }
-                            if (custRet.SelectSingleNode("./FirstName") != null)
+                            if (vendorRet.SelectSingleNode("./FirstName") != null)
                             {
-                                vendor.FirstName = custRet.SelectSingleNode("./FirstName").InnerText;
+                                vendor.FirstName = vendorRet.SelectSingleNode("./FirstName").InnerText;
                             }
-                            if (custRet.SelectSingleNode("./MiddleName") != null)
+                            if (vendorRet.SelectSingleNode("./MiddleName") != null)
                             {
-                                vendor.MiddleName = custRet.SelectSingleNode("./MiddleName").InnerText;
+                                vendor.MiddleName = vendorRet.SelectSingleNode("./MiddleName").InnerText;
                             }
-                            if (custRet.SelectSingleNode("./LastName") != null)
+                            if (vendorRet.SelectSingleNode("./LastName") != null)
                             {
-                                vendor.LastName = custRet.SelectSingleNode("./LastName").InnerText;
+                                vendor.LastName = vendorRet.SelectSingleNode("./LastName").InnerText;
                             }
                         }
                     }
@@ -241,36 +241,36 @@ namespace QBNeedles.QuickBooks
                 XmlElement qbXMLMsgsRq = inputXmlDoc.CreateElement("QBXMLMsgsRq");
                 qbXML.AppendChild(qbXMLMsgsRq);
                 qbXMLMsgsRq.SetAttribute("onError", "stopOnError");
-                XmlElement custQueryRq = inputXmlDoc.CreateElement("VendorQueryRq");
-                qbXMLMsgsRq.AppendChild(custQueryRq);
-                custQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "FullName", Name));
-                custQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "ListID"));
-                custQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "EditSequence"));
-                custQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "Name"));
+                XmlElement vendorQueryRq = inputXmlDoc.CreateElement("VendorQueryRq");
+                qbXMLMsgsRq.AppendChild(vendorQueryRq);
+                vendorQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "FullName", Name));
+                vendorQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "ListID"));
+                vendorQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "EditSequence"));
+                vendorQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "Name"));
 
                 string inputXMLString = inputXmlDoc.OuterXml;
                 string qbResponse = QBConnection.ProcessRequest(inputXMLString);
                 XmlDocument outputXMLDoc = new XmlDocument();
                 outputXMLDoc.LoadXml(qbResponse);
-                XmlNodeList qbXMLCustQueryRsList = outputXMLDoc.GetElementsByTagName("VendorQueryRs");
-                if (qbXMLCustQueryRsList.Count == 1)
+                XmlNodeList qbXMLVendorQueryRsList = outputXMLDoc.GetElementsByTagName("VendorQueryRs");
+                if (qbXMLVendorQueryRsList.Count == 1)
                 {
-                    XmlNode qbXMLCustQueryRs = qbXMLCustQueryRsList.Item(0);
-                    XmlAttributeCollection outputAttrColl = qbXMLCustQueryRs.Attributes;
+                    XmlNode qbXMLVendorQueryRs = qbXMLVendorQueryRsList.Item(0);
+                    XmlAttributeCollection outputAttrColl = qbXMLVendorQueryRs.Attributes;
                     // StatusCode is copied raw. Callers treat only 0 as "found", so a positive
                     // warning code with no VendorRet counts as not found.
                     qbVendor.StatusCode = Convert.ToInt32(outputAttrColl.GetNamedItem("statusCode").Value);
                     qbVendor.StatusMessage = outputAttrColl.GetNamedItem("statusMessage").Value;
                     if (qbVendor.StatusCode >= 0)
                     {
-                        XmlNodeList custRetNodeList = qbXMLCustQueryRs.SelectNodes("//VendorRet");
-                        for (int cnt = 0; cnt < custRetNodeList.Count; cnt++)
+                        XmlNodeList vendorRetNodeList = qbXMLVendorQueryRs.SelectNodes("//VendorRet");
+                        for (int cnt = 0; cnt < vendorRetNodeList.Count; cnt++)
                         {
-                            XmlNode custRet = custRetNodeList.Item(cnt);
-                            qbVendor.QBRecordID = custRet.SelectSingleNode("./ListID").InnerText;
-                            qbVendor.EditSequence = custRet.SelectSingleNode("./EditSequence").InnerText;
-                            qbVendor.Name = custRet.SelectSingleNode("./Name").InnerText;
-                            qbVendor.FullName = custRet.SelectSingleNode("./Name").InnerText;
+                            XmlNode vendorRet = vendorRetNodeList.Item(cnt);
+                            qbVendor.QBRecordID = vendorRet.SelectSingleNode("./ListID").InnerText;
+                            qbVendor.EditSequence = vendorRet.SelectSingleNode("./EditSequence").InnerText;
+                            qbVendor.Name = vendorRet.SelectSingleNode("./Name").InnerText;
+                            qbVendor.FullName = vendorRet.SelectSingleNode("./Name").InnerText;
                             // APIType "Q" marks the response as the result of a query, not an add
                             // ("A") or update ("U"). QBAddUpdateVendor(MdlParty, ...) reports
                             // "already exist" on "Q".
@@ -304,34 +304,34 @@ namespace QBNeedles.QuickBooks
                 XmlElement qbXMLMsgsRq = inputXmlDoc.CreateElement("QBXMLMsgsRq");
                 qbXML.AppendChild(qbXMLMsgsRq);
                 qbXMLMsgsRq.SetAttribute("onError", "stopOnError");
-                XmlElement custQueryRq = inputXmlDoc.CreateElement("VendorQueryRq");
-                qbXMLMsgsRq.AppendChild(custQueryRq);
-                custQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "ListID", ListId));
-                custQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "ListID"));
-                custQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "EditSequence"));
-                custQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "Name"));
+                XmlElement vendorQueryRq = inputXmlDoc.CreateElement("VendorQueryRq");
+                qbXMLMsgsRq.AppendChild(vendorQueryRq);
+                vendorQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "ListID", ListId));
+                vendorQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "ListID"));
+                vendorQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "EditSequence"));
+                vendorQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "IncludeRetElement", "Name"));
 
                 string inputXMLString = inputXmlDoc.OuterXml;
                 string qbResponse = QBConnection.ProcessRequest(inputXMLString);
                 XmlDocument outputXMLDoc = new XmlDocument();
                 outputXMLDoc.LoadXml(qbResponse);
-                XmlNodeList qbXMLCustQueryRsList = outputXMLDoc.GetElementsByTagName("VendorQueryRs");
-                if (qbXMLCustQueryRsList.Count == 1)
+                XmlNodeList qbXMLVendorQueryRsList = outputXMLDoc.GetElementsByTagName("VendorQueryRs");
+                if (qbXMLVendorQueryRsList.Count == 1)
                 {
-                    XmlNode qbXMLCustQueryRs = qbXMLCustQueryRsList.Item(0);
-                    XmlAttributeCollection outputAttrColl = qbXMLCustQueryRs.Attributes;
+                    XmlNode qbXMLVendorQueryRs = qbXMLVendorQueryRsList.Item(0);
+                    XmlAttributeCollection outputAttrColl = qbXMLVendorQueryRs.Attributes;
                     qbVendor.StatusCode = Convert.ToInt32(outputAttrColl.GetNamedItem("statusCode").Value);
                     qbVendor.StatusMessage = outputAttrColl.GetNamedItem("statusMessage").Value;
                     if (qbVendor.StatusCode >= 0)
                     {
-                        XmlNodeList custRetNodeList = qbXMLCustQueryRs.SelectNodes("//VendorRet");
-                        for (int cnt = 0; cnt < custRetNodeList.Count; cnt++)
+                        XmlNodeList vendorRetNodeList = qbXMLVendorQueryRs.SelectNodes("//VendorRet");
+                        for (int cnt = 0; cnt < vendorRetNodeList.Count; cnt++)
                         {
-                            XmlNode custRet = custRetNodeList.Item(cnt);
-                            qbVendor.QBRecordID = custRet.SelectSingleNode("./ListID").InnerText;
-                            qbVendor.EditSequence = custRet.SelectSingleNode("./EditSequence").InnerText;
-                            qbVendor.Name = custRet.SelectSingleNode("./Name").InnerText;
-                            qbVendor.FullName = custRet.SelectSingleNode("./Name").InnerText;
+                            XmlNode vendorRet = vendorRetNodeList.Item(cnt);
+                            qbVendor.QBRecordID = vendorRet.SelectSingleNode("./ListID").InnerText;
+                            qbVendor.EditSequence = vendorRet.SelectSingleNode("./EditSequence").InnerText;
+                            qbVendor.Name = vendorRet.SelectSingleNode("./Name").InnerText;
+                            qbVendor.FullName = vendorRet.SelectSingleNode("./Name").InnerText;
                             qbVendor.APIType = "Q";
                         }
                     }
@@ -693,112 +693,112 @@ namespace QBNeedles.QuickBooks
                 qbXMLMsgsRq.SetAttribute("onError", "stopOnError");
                 // The request and body element names must match the isEdit choice. The response
                 // element read below is picked the same way.
-                XmlElement customerAdd = inputXmlDoc.CreateElement(isEdit ? "VendorModRq" : "VendorAddRq");
-                qbXMLMsgsRq.AppendChild(customerAdd);
-                XmlElement custAdd = inputXmlDoc.CreateElement(isEdit ? "VendorMod" : "VendorAdd");
-                customerAdd.AppendChild(custAdd);
+                XmlElement vendorAddRq = inputXmlDoc.CreateElement(isEdit ? "VendorModRq" : "VendorAddRq");
+                qbXMLMsgsRq.AppendChild(vendorAddRq);
+                XmlElement vendorAdd = inputXmlDoc.CreateElement(isEdit ? "VendorMod" : "VendorAdd");
+                vendorAddRq.AppendChild(vendorAdd);
                 // A modify identifies the record by ListID and EditSequence and does not resend
                 // Name, so an update never renames an existing vendor.
                 if (isEdit)
                 {
-                    custAdd.AppendChild(MakeSimpleElem(inputXmlDoc, "ListID", qbVendor.ListID));
-                    custAdd.AppendChild(MakeSimpleElem(inputXmlDoc, "EditSequence", sEditSequence));
+                    vendorAdd.AppendChild(MakeSimpleElem(inputXmlDoc, "ListID", qbVendor.ListID));
+                    vendorAdd.AppendChild(MakeSimpleElem(inputXmlDoc, "EditSequence", sEditSequence));
                 }
                 else
                 {
                     // Name is cut to 41 characters again here, because callers may pass longer
                     // retry names.
-                    custAdd.AppendChild(MakeSimpleElem(inputXmlDoc, "Name", Common.Truncate(qbVendor.Name, 41)));
+                    vendorAdd.AppendChild(MakeSimpleElem(inputXmlDoc, "Name", Common.Truncate(qbVendor.Name, 41)));
                 }
-                custAdd.AppendChild(MakeSimpleElem(inputXmlDoc, "IsActive", (qbVendor.IsActive) ? "1" : "0"));
-                custAdd.AppendChild(MakeSimpleElem(inputXmlDoc, "CompanyName", Common.Truncate(qbVendor.CompanyName, 41)));
+                vendorAdd.AppendChild(MakeSimpleElem(inputXmlDoc, "IsActive", (qbVendor.IsActive) ? "1" : "0"));
+                vendorAdd.AppendChild(MakeSimpleElem(inputXmlDoc, "CompanyName", Common.Truncate(qbVendor.CompanyName, 41)));
                 // Salutation and personal name fields are sent only for persons. The limits are
                 // 15, 25, 5 and 25 characters, so a six-letter middle name keeps five letters.
                 if (qbVendor.IsPerson)
                 {
-                    custAdd.AppendChild(MakeSimpleElem(inputXmlDoc, "Salutation", Common.Truncate(Convert.ToString(qbVendor.Prefix), 15)));
-                    custAdd.AppendChild(MakeSimpleElem(inputXmlDoc, "FirstName", Common.Truncate(qbVendor.FirstName, 25)));
-                    custAdd.AppendChild(MakeSimpleElem(inputXmlDoc, "MiddleName", Common.Truncate(qbVendor.MiddleName, 5)));
-                    custAdd.AppendChild(MakeSimpleElem(inputXmlDoc, "LastName", Common.Truncate(qbVendor.LastName, 25)));
+                    vendorAdd.AppendChild(MakeSimpleElem(inputXmlDoc, "Salutation", Common.Truncate(Convert.ToString(qbVendor.Prefix), 15)));
+                    vendorAdd.AppendChild(MakeSimpleElem(inputXmlDoc, "FirstName", Common.Truncate(qbVendor.FirstName, 25)));
+                    vendorAdd.AppendChild(MakeSimpleElem(inputXmlDoc, "MiddleName", Common.Truncate(qbVendor.MiddleName, 5)));
+                    vendorAdd.AppendChild(MakeSimpleElem(inputXmlDoc, "LastName", Common.Truncate(qbVendor.LastName, 25)));
                 }
                 // Both address blocks carry the same values. The VendorAddress lines are what
                 // VendorQuery later reads back.
-                XmlElement personAddress1 = inputXmlDoc.CreateElement("VendorAddress");
-                custAdd.AppendChild(personAddress1);
-                personAddress1.AppendChild(MakeSimpleElem(inputXmlDoc, "Addr1", Common.Truncate(qbVendor.Addr1, 41)));
-                personAddress1.AppendChild(MakeSimpleElem(inputXmlDoc, "Addr2", Common.Truncate(qbVendor.Addr2, 41)));
-                personAddress1.AppendChild(MakeSimpleElem(inputXmlDoc, "Addr3", Common.Truncate(qbVendor.Addr3, 41)));
+                XmlElement vendorAddress = inputXmlDoc.CreateElement("VendorAddress");
+                vendorAdd.AppendChild(vendorAddress);
+                vendorAddress.AppendChild(MakeSimpleElem(inputXmlDoc, "Addr1", Common.Truncate(qbVendor.Addr1, 41)));
+                vendorAddress.AppendChild(MakeSimpleElem(inputXmlDoc, "Addr2", Common.Truncate(qbVendor.Addr2, 41)));
+                vendorAddress.AppendChild(MakeSimpleElem(inputXmlDoc, "Addr3", Common.Truncate(qbVendor.Addr3, 41)));
                 // When Addr4 is set, a five-line address is sent with an empty Addr5, and
                 // City/State/PostalCode are left out. Otherwise the city, state and postal code
                 // are sent. The two forms are never mixed.
                 if (!string.IsNullOrEmpty(qbVendor.Addr4))
                 {
-                    personAddress1.AppendChild(MakeSimpleElem(inputXmlDoc, "Addr4", Common.Truncate(qbVendor.Addr4, 41)));
-                    personAddress1.AppendChild(MakeSimpleElem(inputXmlDoc, "Addr5", ""));
+                    vendorAddress.AppendChild(MakeSimpleElem(inputXmlDoc, "Addr4", Common.Truncate(qbVendor.Addr4, 41)));
+                    vendorAddress.AppendChild(MakeSimpleElem(inputXmlDoc, "Addr5", ""));
                 }
                 else
                 {
-                    personAddress1.AppendChild(MakeSimpleElem(inputXmlDoc, "City", Common.Truncate(qbVendor.City, 31)));
-                    personAddress1.AppendChild(MakeSimpleElem(inputXmlDoc, "State", Common.Truncate(qbVendor.State, 21)));
-                    personAddress1.AppendChild(MakeSimpleElem(inputXmlDoc, "PostalCode", Common.Truncate(qbVendor.PostalCode, 13)));
+                    vendorAddress.AppendChild(MakeSimpleElem(inputXmlDoc, "City", Common.Truncate(qbVendor.City, 31)));
+                    vendorAddress.AppendChild(MakeSimpleElem(inputXmlDoc, "State", Common.Truncate(qbVendor.State, 21)));
+                    vendorAddress.AppendChild(MakeSimpleElem(inputXmlDoc, "PostalCode", Common.Truncate(qbVendor.PostalCode, 13)));
                 }
-                XmlElement businessAddress1 = inputXmlDoc.CreateElement("ShipAddress");
-                custAdd.AppendChild(businessAddress1);
-                businessAddress1.AppendChild(MakeSimpleElem(inputXmlDoc, "Addr1", Common.Truncate(qbVendor.Addr1, 41)));
-                businessAddress1.AppendChild(MakeSimpleElem(inputXmlDoc, "Addr2", Common.Truncate(qbVendor.Addr2, 41)));
-                businessAddress1.AppendChild(MakeSimpleElem(inputXmlDoc, "Addr3", Common.Truncate(qbVendor.Addr3, 41)));
+                XmlElement shipAddress = inputXmlDoc.CreateElement("ShipAddress");
+                vendorAdd.AppendChild(shipAddress);
+                shipAddress.AppendChild(MakeSimpleElem(inputXmlDoc, "Addr1", Common.Truncate(qbVendor.Addr1, 41)));
+                shipAddress.AppendChild(MakeSimpleElem(inputXmlDoc, "Addr2", Common.Truncate(qbVendor.Addr2, 41)));
+                shipAddress.AppendChild(MakeSimpleElem(inputXmlDoc, "Addr3", Common.Truncate(qbVendor.Addr3, 41)));
                 if (!string.IsNullOrEmpty(qbVendor.Addr4))
                 {
-                    businessAddress1.AppendChild(MakeSimpleElem(inputXmlDoc, "Addr4", Common.Truncate(qbVendor.Addr4, 41)));
-                    businessAddress1.AppendChild(MakeSimpleElem(inputXmlDoc, "Addr5", ""));
+                    shipAddress.AppendChild(MakeSimpleElem(inputXmlDoc, "Addr4", Common.Truncate(qbVendor.Addr4, 41)));
+                    shipAddress.AppendChild(MakeSimpleElem(inputXmlDoc, "Addr5", ""));
                 }
                 else
                 {
-                    businessAddress1.AppendChild(MakeSimpleElem(inputXmlDoc, "City", Common.Truncate(qbVendor.City, 31)));
-                    businessAddress1.AppendChild(MakeSimpleElem(inputXmlDoc, "State", Common.Truncate(qbVendor.State, 21)));
-                    businessAddress1.AppendChild(MakeSimpleElem(inputXmlDoc, "PostalCode", Common.Truncate(qbVendor.PostalCode, 13)));
+                    shipAddress.AppendChild(MakeSimpleElem(inputXmlDoc, "City", Common.Truncate(qbVendor.City, 31)));
+                    shipAddress.AppendChild(MakeSimpleElem(inputXmlDoc, "State", Common.Truncate(qbVendor.State, 21)));
+                    shipAddress.AppendChild(MakeSimpleElem(inputXmlDoc, "PostalCode", Common.Truncate(qbVendor.PostalCode, 13)));
                 }
-                custAdd.AppendChild(MakeSimpleElem(inputXmlDoc, "Phone", Common.Truncate(qbVendor.Phone, 21)));
-                custAdd.AppendChild(MakeSimpleElem(inputXmlDoc, "AltPhone", Common.Truncate(qbVendor.AltPhone, 21)));
-                custAdd.AppendChild(MakeSimpleElem(inputXmlDoc, "Fax", Common.Truncate(qbVendor.Fax, 21)));
-                custAdd.AppendChild(MakeSimpleElem(inputXmlDoc, "Email", qbVendor.Email));
+                vendorAdd.AppendChild(MakeSimpleElem(inputXmlDoc, "Phone", Common.Truncate(qbVendor.Phone, 21)));
+                vendorAdd.AppendChild(MakeSimpleElem(inputXmlDoc, "AltPhone", Common.Truncate(qbVendor.AltPhone, 21)));
+                vendorAdd.AppendChild(MakeSimpleElem(inputXmlDoc, "Fax", Common.Truncate(qbVendor.Fax, 21)));
+                vendorAdd.AppendChild(MakeSimpleElem(inputXmlDoc, "Email", qbVendor.Email));
                 // The mobile number travels as an additional contact named "Mobile". VendorQuery
                 // reads it back by that same ContactName, so the two names must stay equal.
                 XmlElement additionalElement = inputXmlDoc.CreateElement("AdditionalContactRef");
-                custAdd.AppendChild(additionalElement);
+                vendorAdd.AppendChild(additionalElement);
                 additionalElement.AppendChild(MakeSimpleElem(inputXmlDoc, "ContactName", "Mobile"));
                 additionalElement.AppendChild(MakeSimpleElem(inputXmlDoc, "ContactValue", Common.Truncate(qbVendor.Mobile, 200)));
-                custAdd.AppendChild(MakeSimpleElem(inputXmlDoc, "NameOnCheck", Common.Truncate(qbVendor.NameOnCheck, 41)));
+                vendorAdd.AppendChild(MakeSimpleElem(inputXmlDoc, "NameOnCheck", Common.Truncate(qbVendor.NameOnCheck, 41)));
                 // A tax ID is sent only for non-persons. It is cut to 15 characters before
                 // Common.GetValidFIN sees it.
-                if (!qbVendor.IsPerson) custAdd.AppendChild(MakeSimpleElem(inputXmlDoc, "VendorTaxIdent", Common.GetValidFIN(Common.Truncate(qbVendor.FIN, 15))));
+                if (!qbVendor.IsPerson) vendorAdd.AppendChild(MakeSimpleElem(inputXmlDoc, "VendorTaxIdent", Common.GetValidFIN(Common.Truncate(qbVendor.FIN, 15))));
 
                 string inputXMLString = inputXmlDoc.OuterXml;
                 string qbResponse = QBConnection.ProcessRequest(inputXMLString);
                 XmlDocument outputXMLDoc = new XmlDocument();
                 outputXMLDoc.LoadXml(qbResponse);
-                XmlNodeList qbXMLCustAddRsList = outputXMLDoc.GetElementsByTagName(isEdit ? "VendorModRs" : "VendorAddRs");
+                XmlNodeList qbXMLVendorAddRsList = outputXMLDoc.GetElementsByTagName(isEdit ? "VendorModRs" : "VendorAddRs");
                 // As in the queries, exactly one response element is expected. Otherwise the
                 // returned object keeps its initial, unset status.
-                if (qbXMLCustAddRsList.Count == 1)
+                if (qbXMLVendorAddRsList.Count == 1)
                 {
-                    XmlNode qbXMLCustAddRs = qbXMLCustAddRsList.Item(0);
-                    XmlAttributeCollection outputAttrColl = qbXMLCustAddRs.Attributes;
+                    XmlNode qbXMLVendorAddRs = qbXMLVendorAddRsList.Item(0);
+                    XmlAttributeCollection outputAttrColl = qbXMLVendorAddRs.Attributes;
                     vendorResponse.StatusCode = Convert.ToInt32(outputAttrColl.GetNamedItem("statusCode").Value);
                     vendorResponse.StatusMessage = outputAttrColl.GetNamedItem("statusMessage").Value;
                     if (vendorResponse.StatusCode >= 0)
                     {
-                        XmlNodeList custRetNodeList = qbXMLCustAddRs.SelectNodes("//VendorRet");
+                        XmlNodeList vendorRetNodeList = qbXMLVendorAddRs.SelectNodes("//VendorRet");
                         // The response object is replaced for each VendorRet, so the status fields
                         // read above do not carry over into the returned object.
-                        for (int cnt = 0; cnt < custRetNodeList.Count; cnt++)
+                        for (int cnt = 0; cnt < vendorRetNodeList.Count; cnt++)
                         {
                             vendorResponse = new QBAPIResponse();
-                            XmlNode custRet = custRetNodeList.Item(cnt);
-                            vendorResponse.QBRecordID = custRet.SelectSingleNode("./ListID").InnerText;
-                            vendorResponse.EditSequence = custRet.SelectSingleNode("./EditSequence").InnerText;
-                            vendorResponse.Name = custRet.SelectSingleNode("./Name").InnerText;
-                            vendorResponse.FullName = custRet.SelectSingleNode("./Name").InnerText;
+                            XmlNode vendorRet = vendorRetNodeList.Item(cnt);
+                            vendorResponse.QBRecordID = vendorRet.SelectSingleNode("./ListID").InnerText;
+                            vendorResponse.EditSequence = vendorRet.SelectSingleNode("./EditSequence").InnerText;
+                            vendorResponse.Name = vendorRet.SelectSingleNode("./Name").InnerText;
+                            vendorResponse.FullName = vendorRet.SelectSingleNode("./Name").InnerText;
                             // "U" and "A" tell the callers whether to report an update or an add.
                             // The callers build a link only for these two values.
                             vendorResponse.APIType = isEdit ? "U" : "A";
@@ -823,7 +823,7 @@ namespace QBNeedles.QuickBooks
         /// </summary>
         public int VendorQuery(string strLastRun)
         {
-            int vendorCount = 0;
+            int status = 0;
             try
             {
                 // The first request is sent with iterator "Start". Later pages use "Continue"
@@ -841,24 +841,24 @@ namespace QBNeedles.QuickBooks
                     XmlElement qbXMLMsgsRq = inputXmlDoc.CreateElement("QBXMLMsgsRq");
                     qbXML.AppendChild(qbXMLMsgsRq);
                     qbXMLMsgsRq.SetAttribute("onError", "stopOnError");
-                    XmlElement custQueryRq = inputXmlDoc.CreateElement("VendorQueryRq");
-                    qbXMLMsgsRq.AppendChild(custQueryRq);
+                    XmlElement vendorQueryRq = inputXmlDoc.CreateElement("VendorQueryRq");
+                    qbXMLMsgsRq.AppendChild(vendorQueryRq);
 
                     // requestID is fixed at 1 because each page is a separate request/response
                     // exchange.
-                    custQueryRq.SetAttribute("requestID", "1");
+                    vendorQueryRq.SetAttribute("requestID", "1");
                     if (!string.IsNullOrEmpty(iterator))
-                        custQueryRq.SetAttribute("iterator", iterator);
+                        vendorQueryRq.SetAttribute("iterator", iterator);
                     if (!string.IsNullOrEmpty(iteratorId))
-                        custQueryRq.SetAttribute("iteratorID", iteratorId);
+                        vendorQueryRq.SetAttribute("iteratorID", iteratorId);
 
                     // MaxReturned sets the page size. The package then reports how many records
                     // are still waiting in iteratorRemainingCount.
-                    custQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "MaxReturned", QBConnection.MAX_RETURNED));
-                    custQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "ActiveStatus", "All"));
+                    vendorQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "MaxReturned", QBConnection.MAX_RETURNED));
+                    vendorQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "ActiveStatus", "All"));
                     // strLastRun is passed as-is, so it must already be in the date format the
                     // package accepts for FromModifiedDate.
-                    custQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "FromModifiedDate", strLastRun));
+                    vendorQueryRq.AppendChild(MakeSimpleElem(inputXmlDoc, "FromModifiedDate", strLastRun));
                     // Resetting to "0" before each request ends the loop when the response lacks a
                     // VendorQueryRs element.
                     iteratorRemainingCount = "0";
@@ -866,12 +866,12 @@ namespace QBNeedles.QuickBooks
                     string qbResponse = QBConnection.ProcessRequest(inputXMLString);
                     XmlDocument outputXMLDoc = new XmlDocument();
                     outputXMLDoc.LoadXml(qbResponse);
-                    XmlNodeList qbXMLCustAddRsList = outputXMLDoc.GetElementsByTagName("VendorQueryRs");
+                    XmlNodeList qbXMLVendorQueryRsList = outputXMLDoc.GetElementsByTagName("VendorQueryRs");
 
-                    if (qbXMLCustAddRsList.Count == 1)
+                    if (qbXMLVendorQueryRsList.Count == 1)
                     {
-                        XmlNode qbXMLCustAddRs = qbXMLCustAddRsList.Item(0);
-                        XmlAttributeCollection outputAttrColl = qbXMLCustAddRs.Attributes;
+                        XmlNode qbXMLVendorQueryRs = qbXMLVendorQueryRsList.Item(0);
+                        XmlAttributeCollection outputAttrColl = qbXMLVendorQueryRs.Attributes;
                         string retStatusCode = outputAttrColl.GetNamedItem("statusCode").Value;
                         string retStatusSeverity = outputAttrColl.GetNamedItem("statusSeverity").Value;
                         string retStatusMessage = outputAttrColl.GetNamedItem("statusMessage").Value;
@@ -889,18 +889,18 @@ namespace QBNeedles.QuickBooks
                         }
                         if (Convert.ToInt32(retStatusCode) >= 0)
                         {
-                            XmlNodeList custRetNodeList = qbXMLCustAddRs.SelectNodes("//VendorRet");
+                            XmlNodeList vendorRetNodeList = qbXMLVendorQueryRs.SelectNodes("//VendorRet");
                             Names objNames = new Names();
 
-                            for (int cnt = 0; cnt < custRetNodeList.Count; cnt++)
+                            for (int cnt = 0; cnt < vendorRetNodeList.Count; cnt++)
                             {
-                                XmlNode custRet = custRetNodeList.Item(cnt);
+                                XmlNode vendorRet = vendorRetNodeList.Item(cnt);
                                 // The null check skips holes in the node list.
-                                if (custRet == null)
+                                if (vendorRet == null)
                                     continue;
 
-                                string ListId = custRet.SelectSingleNode("./ListID").InnerText;
-                                string Name = custRet.SelectSingleNode("./Name").InnerText;
+                                string ListId = vendorRet.SelectSingleNode("./ListID").InnerText;
+                                string Name = vendorRet.SelectSingleNode("./Name").InnerText;
 
                                 // The case system is asked for links by the vendor's ListID, so
                                 // vendors without a link in the case system are skipped.
@@ -920,9 +920,9 @@ namespace QBNeedles.QuickBooks
                                             {
                                                 Common.Log.Info(Name);
                                                 bool IsActive = false;
-                                                if (custRet.SelectSingleNode("./IsActive") != null)
+                                                if (vendorRet.SelectSingleNode("./IsActive") != null)
                                                 {
-                                                    IsActive = Convert.ToBoolean(custRet.SelectSingleNode("./IsActive").InnerText);
+                                                    IsActive = Convert.ToBoolean(vendorRet.SelectSingleNode("./IsActive").InnerText);
                                                 }
                                                 // A vendor made inactive in the package is unlinked
                                                 // in the case system rather than updated.
@@ -978,23 +978,23 @@ namespace QBNeedles.QuickBooks
                                                     // vAddress only gates whether address lines are
                                                     // read. City, state and postal code are read below
                                                     // whether or not it exists.
-                                                    XmlNode vAddress = custRet.SelectSingleNode("./VendorAddress");
+                                                    XmlNode vAddress = vendorRet.SelectSingleNode("./VendorAddress");
                                                     string Addr2 = string.Empty;
                                                     string CompanyName = string.Empty;
-                                                    if(custRet.SelectSingleNode("./VendorAddress/Addr2") != null)
+                                                    if(vendorRet.SelectSingleNode("./VendorAddress/Addr2") != null)
                                                     {
-                                                        Addr2 = custRet.SelectSingleNode("./VendorAddress/Addr2").InnerText;
+                                                        Addr2 = vendorRet.SelectSingleNode("./VendorAddress/Addr2").InnerText;
                                                     }
-                                                    if (custRet.SelectSingleNode("./CompanyName") != null)
+                                                    if (vendorRet.SelectSingleNode("./CompanyName") != null)
                                                     {
-                                                        CompanyName = custRet.SelectSingleNode("./CompanyName").InnerText;
+                                                        CompanyName = vendorRet.SelectSingleNode("./CompanyName").InnerText;
                                                     }
 
                                                     if (IsPerson)
                                                     {
-                                                        if (custRet.SelectSingleNode("./Salutation") != null)
+                                                        if (vendorRet.SelectSingleNode("./Salutation") != null)
                                                         {
-                                                            string Salutation = custRet.SelectSingleNode("./Salutation").InnerText;
+                                                            string Salutation = vendorRet.SelectSingleNode("./Salutation").InnerText;
                                                             if(Common.NeedleNamePrefixes != null)
                                                             {
                                                                 string PrefixId = Common.NeedleNamePrefixes.Where(st => st.Title == Salutation).Select(st => st.Id).FirstOrDefault();
@@ -1002,17 +1002,17 @@ namespace QBNeedles.QuickBooks
                                                                     nameItem.Name.PrefixId = PrefixId;
                                                             }
                                                         }
-                                                        if (custRet.SelectSingleNode("./FirstName") != null)
+                                                        if (vendorRet.SelectSingleNode("./FirstName") != null)
                                                         {
-                                                            nameItem.Name.FirstName = custRet.SelectSingleNode("./FirstName").InnerText;
+                                                            nameItem.Name.FirstName = vendorRet.SelectSingleNode("./FirstName").InnerText;
                                                         }
-                                                        if (custRet.SelectSingleNode("./MiddleName") != null)
+                                                        if (vendorRet.SelectSingleNode("./MiddleName") != null)
                                                         {
-                                                            nameItem.Name.MiddleName = custRet.SelectSingleNode("./MiddleName").InnerText;
+                                                            nameItem.Name.MiddleName = vendorRet.SelectSingleNode("./MiddleName").InnerText;
                                                         }
-                                                        if (custRet.SelectSingleNode("./LastName") != null)
+                                                        if (vendorRet.SelectSingleNode("./LastName") != null)
                                                         {
-                                                            nameItem.Name.LastName = custRet.SelectSingleNode("./LastName").InnerText;
+                                                            nameItem.Name.LastName = vendorRet.SelectSingleNode("./LastName").InnerText;
                                                         }
                                                         if (vAddress != null)
                                                         {
@@ -1022,28 +1022,28 @@ namespace QBNeedles.QuickBooks
                                                             // Address1 and Addr4 becomes Address2. Otherwise
                                                             // Addr2 and Addr3 are the street lines. Addr1 is
                                                             // never read.
-                                                            if (custRet.SelectSingleNode("./CompanyName") != null &&
+                                                            if (vendorRet.SelectSingleNode("./CompanyName") != null &&
                                                                 !string.IsNullOrEmpty(Addr2) && Object.Equals(CompanyName, Addr2))
                                                             {
-                                                                objAddress.Company = custRet.SelectSingleNode("./CompanyName").InnerText;
-                                                                if (custRet.SelectSingleNode("./VendorAddress/Addr3") != null)
+                                                                objAddress.Company = vendorRet.SelectSingleNode("./CompanyName").InnerText;
+                                                                if (vendorRet.SelectSingleNode("./VendorAddress/Addr3") != null)
                                                                 {
-                                                                    objAddress.Address1 = custRet.SelectSingleNode("./VendorAddress/Addr3").InnerText;
+                                                                    objAddress.Address1 = vendorRet.SelectSingleNode("./VendorAddress/Addr3").InnerText;
                                                                 }
-                                                                if (custRet.SelectSingleNode("./VendorAddress/Addr4") != null)
+                                                                if (vendorRet.SelectSingleNode("./VendorAddress/Addr4") != null)
                                                                 {
-                                                                    objAddress.Address2 = custRet.SelectSingleNode("./VendorAddress/Addr4").InnerText;
+                                                                    objAddress.Address2 = vendorRet.SelectSingleNode("./VendorAddress/Addr4").InnerText;
                                                                 }
                                                             }
                                                             else
                                                             {
-                                                                if (custRet.SelectSingleNode("./VendorAddress/Addr2") != null)
+                                                                if (vendorRet.SelectSingleNode("./VendorAddress/Addr2") != null)
                                                                 {
-                                                                    objAddress.Address1 = custRet.SelectSingleNode("./VendorAddress/Addr2").InnerText;
+                                                                    objAddress.Address1 = vendorRet.SelectSingleNode("./VendorAddress/Addr2").InnerText;
                                                                 }
-                                                                if (custRet.SelectSingleNode("./VendorAddress/Addr3") != null)
+                                                                if (vendorRet.SelectSingleNode("./VendorAddress/Addr3") != null)
                                                                 {
-                                                                    objAddress.Address2 = custRet.SelectSingleNode("./VendorAddress/Addr3").InnerText;
+                                                                    objAddress.Address2 = vendorRet.SelectSingleNode("./VendorAddress/Addr3").InnerText;
                                                                 }
                                                             }
                                                         }
@@ -1053,53 +1053,53 @@ namespace QBNeedles.QuickBooks
                                                         // For a non-person, the vendor's CompanyName becomes
                                                         // the case record's LastName, matching how LastName
                                                         // holds the organisation name when sending.
-                                                        if (custRet.SelectSingleNode("./CompanyName") != null)
+                                                        if (vendorRet.SelectSingleNode("./CompanyName") != null)
                                                         {
-                                                            nameItem.Name.LastName = custRet.SelectSingleNode("./CompanyName").InnerText;
+                                                            nameItem.Name.LastName = vendorRet.SelectSingleNode("./CompanyName").InnerText;
                                                         }
                                                         if (vAddress != null)
                                                         {
                                                             // When a Contact is present, it is stored as the
                                                             // address Company, and the street lines are read
                                                             // from Addr3/Addr4 instead of Addr2/Addr3.
-                                                            if (custRet.SelectSingleNode("./Contact") != null)
+                                                            if (vendorRet.SelectSingleNode("./Contact") != null)
                                                             {
-                                                                objAddress.Company = custRet.SelectSingleNode("./Contact").InnerText;
-                                                                if (custRet.SelectSingleNode("./VendorAddress/Addr3") != null)
+                                                                objAddress.Company = vendorRet.SelectSingleNode("./Contact").InnerText;
+                                                                if (vendorRet.SelectSingleNode("./VendorAddress/Addr3") != null)
                                                                 {
-                                                                    objAddress.Address1 = custRet.SelectSingleNode("./VendorAddress/Addr3").InnerText;
+                                                                    objAddress.Address1 = vendorRet.SelectSingleNode("./VendorAddress/Addr3").InnerText;
                                                                 }
-                                                                if (custRet.SelectSingleNode("./VendorAddress/Addr4") != null)
+                                                                if (vendorRet.SelectSingleNode("./VendorAddress/Addr4") != null)
                                                                 {
-                                                                    objAddress.Address2 = custRet.SelectSingleNode("./VendorAddress/Addr4").InnerText;
+                                                                    objAddress.Address2 = vendorRet.SelectSingleNode("./VendorAddress/Addr4").InnerText;
                                                                 }
                                                             }
                                                             else
                                                             {
-                                                                if (custRet.SelectSingleNode("./VendorAddress/Addr2") != null)
+                                                                if (vendorRet.SelectSingleNode("./VendorAddress/Addr2") != null)
                                                                 {
-                                                                    objAddress.Address1 = custRet.SelectSingleNode("./VendorAddress/Addr2").InnerText;
+                                                                    objAddress.Address1 = vendorRet.SelectSingleNode("./VendorAddress/Addr2").InnerText;
                                                                 }
-                                                                if (custRet.SelectSingleNode("./VendorAddress/Addr3") != null)
+                                                                if (vendorRet.SelectSingleNode("./VendorAddress/Addr3") != null)
                                                                 {
-                                                                    objAddress.Address2 = custRet.SelectSingleNode("./VendorAddress/Addr3").InnerText;
+                                                                    objAddress.Address2 = vendorRet.SelectSingleNode("./VendorAddress/Addr3").InnerText;
                                                                 }
                                                             }
                                                         }
 
                                                     }
 
-                                                    if (custRet.SelectSingleNode("./VendorAddress/City") != null)
+                                                    if (vendorRet.SelectSingleNode("./VendorAddress/City") != null)
                                                     {
-                                                        objAddress.City = custRet.SelectSingleNode("./VendorAddress/City").InnerText;
+                                                        objAddress.City = vendorRet.SelectSingleNode("./VendorAddress/City").InnerText;
                                                     }
-                                                    if (custRet.SelectSingleNode("./VendorAddress/State") != null)
+                                                    if (vendorRet.SelectSingleNode("./VendorAddress/State") != null)
                                                     {
-                                                        objAddress.State = custRet.SelectSingleNode("./VendorAddress/State").InnerText;
+                                                        objAddress.State = vendorRet.SelectSingleNode("./VendorAddress/State").InnerText;
                                                     }
-                                                    if (custRet.SelectSingleNode("./VendorAddress/PostalCode") != null)
+                                                    if (vendorRet.SelectSingleNode("./VendorAddress/PostalCode") != null)
                                                     {
-                                                        objAddress.Zipcode = custRet.SelectSingleNode("./VendorAddress/PostalCode").InnerText;
+                                                        objAddress.Zipcode = vendorRet.SelectSingleNode("./VendorAddress/PostalCode").InnerText;
                                                     }
                                                     // The address is sent only when a first street line
                                                     // was found. A vendor with only a city and state
@@ -1115,14 +1115,14 @@ namespace QBNeedles.QuickBooks
                                                     // the vendor currently holds.
                                                     nameItem.Name.Phones = new List<MdlPhone>();
                                                     string strPhoneType = IsPerson ? "Home" : "Business";
-                                                    if (custRet.SelectSingleNode("./Phone") != null)
+                                                    if (vendorRet.SelectSingleNode("./Phone") != null)
                                                     {
                                                         // Brackets, hyphens and spaces are removed, so
                                                         // "(555) 010-2000" becomes "5550102000". Dots and
                                                         // other characters are kept.
                                                         MdlPhone objPhone = new MdlPhone
                                                         {
-                                                            Number = custRet.SelectSingleNode("./Phone").InnerText.Replace("(", "").Replace(")", "").Replace("-", "").Replace(" ", ""),
+                                                            Number = vendorRet.SelectSingleNode("./Phone").InnerText.Replace("(", "").Replace(")", "").Replace("-", "").Replace(" ", ""),
                                                             SortOrder = 0,
                                                             Title = strPhoneType
                                                         };
@@ -1133,18 +1133,18 @@ namespace QBNeedles.QuickBooks
                                                     // is "Business". For a non-person, it is the other
                                                     // way round.
                                                     strPhoneType = IsPerson ? "Business" : "Home";
-                                                    if (custRet.SelectSingleNode("./AltPhone") != null)
+                                                    if (vendorRet.SelectSingleNode("./AltPhone") != null)
                                                     {
                                                         MdlPhone objPhone = new MdlPhone
                                                         {
-                                                            Number = custRet.SelectSingleNode("./AltPhone").InnerText.Replace("(", "").Replace(")", "").Replace("-", "").Replace(" ", ""),
+                                                            Number = vendorRet.SelectSingleNode("./AltPhone").InnerText.Replace("(", "").Replace(")", "").Replace("-", "").Replace(" ", ""),
                                                             SortOrder = 0,
                                                             Title = strPhoneType
                                                         };
                                                         nameItem.Name.Phones.Add(objPhone);
                                                     }
                                                     strPhoneType = "Mobile";
-                                                    XmlNodeList additionalContacts = custRet.SelectNodes("./AdditionalContactRef");
+                                                    XmlNodeList additionalContacts = vendorRet.SelectNodes("./AdditionalContactRef");
                                                     for (int i = 0; i < additionalContacts.Count; i++)
                                                     {
                                                         XmlNode contact = additionalContacts.Item(i);
@@ -1167,11 +1167,11 @@ namespace QBNeedles.QuickBooks
                                                         }
                                                     }
                                                     strPhoneType = "Fax";
-                                                    if (custRet.SelectSingleNode("./Fax") != null)
+                                                    if (vendorRet.SelectSingleNode("./Fax") != null)
                                                     {
                                                         MdlPhone objPhone = new MdlPhone
                                                         {
-                                                            Number = custRet.SelectSingleNode("./Fax").InnerText.Replace("(", "").Replace(")", "").Replace("-", "").Replace(" ", ""),
+                                                            Number = vendorRet.SelectSingleNode("./Fax").InnerText.Replace("(", "").Replace(")", "").Replace("-", "").Replace(" ", ""),
                                                             SortOrder = 0,
                                                             Title = strPhoneType
                                                         };
@@ -1179,11 +1179,11 @@ namespace QBNeedles.QuickBooks
                                                     }
 
                                                     nameItem.Name.OnlineAccounts = new List<MdlEmail>();
-                                                    if (custRet.SelectSingleNode("./Email") != null)
+                                                    if (vendorRet.SelectSingleNode("./Email") != null)
                                                     {
                                                         MdlEmail objEmail = new MdlEmail
                                                         {
-                                                            Account = custRet.SelectSingleNode("./Email").InnerText,
+                                                            Account = vendorRet.SelectSingleNode("./Email").InnerText,
                                                             SortOrder = 1,
                                                             Type = IsPerson ? OnlineAccountType.Personal : OnlineAccountType.Business,
                                                             Category = "Email"
@@ -1209,9 +1209,9 @@ namespace QBNeedles.QuickBooks
                                     }
                                 }
                             }
-                            // vendorCount only signals that a page was processed. It is not a
+                            // status only signals that a page was processed. It is not a
                             // count of the vendors read or updated.
-                            vendorCount = 1;
+                            status = 1;
 
                         }
                     }
@@ -1221,7 +1221,7 @@ namespace QBNeedles.QuickBooks
             {
                 Common.Log.Error(err);
             }
-            return vendorCount;
+            return status;
         }
 
         /// <summary>
