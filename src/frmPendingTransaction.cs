@@ -450,28 +450,28 @@ namespace QBNeedles
                 var pendingNames = name.GetNameQueue(namePageIndex, out nameTotalPages);
                 foreach (var pendingName in pendingNames)
                 {
-                    Needles.MdlNameView nam = new Needles.MdlNameView();
+                    Needles.MdlNameView nameView = new Needles.MdlNameView();
                     if(pendingName.CaseBasic!=null)
                     {
-                        nam.CaseNumber = pendingName.CaseBasic.CaseNumber.ToString();
+                        nameView.CaseNumber = pendingName.CaseBasic.CaseNumber.ToString();
                     }
                     if (pendingName.NameBasicWithProvider != null)
                     {
-                        Needles.MdlParty n = pendingName.NameBasicWithProvider;
-                        nam.FullName = n.FullName;
-                        nam.Prefix = n.Prefix;
-                        nam.FirstName = n.FirstName;
-                        nam.MiddleName = n.MiddleName;
-                        nam.LastName = n.LastName;
+                        Needles.MdlParty party = pendingName.NameBasicWithProvider;
+                        nameView.FullName = party.FullName;
+                        nameView.Prefix = party.Prefix;
+                        nameView.FirstName = party.FirstName;
+                        nameView.MiddleName = party.MiddleName;
+                        nameView.LastName = party.LastName;
                         // Replaced below by Common.GetFirstNumber whenever the name has a Phones
                         // collection.
-                        nam.Phone = n.FirstPhoneFormatNumber;
-                        nam.Email = n.FirstEmailAccount;
-                                nam.Id = pendingName.Id;
-                                nam.NamePayload = pendingName;
-                                if (n.Phones != null)
+                        nameView.Phone = party.FirstPhoneFormatNumber;
+                        nameView.Email = party.FirstEmailAccount;
+                                nameView.Id = pendingName.Id;
+                                nameView.NamePayload = pendingName;
+                                if (party.Phones != null)
                                 {
-                                    nam.Phone = Common.GetFirstNumber(n.IsPerson,n.Phones);
+                                    nameView.Phone = Common.GetFirstNumber(party.IsPerson,party.Phones);
                                 }
                                 // With no external link, the type depends on the case: no case
                                 // means "Provider" and a case means "Party".
@@ -480,11 +480,11 @@ namespace QBNeedles
                                     
                                     if(pendingName.CaseBasic==null)
                                     {
-                                        nam.Type = "Provider";
+                                        nameView.Type = "Provider";
                                     }
                                     else
                                     {
-                                        nam.Type = "Party";
+                                        nameView.Type = "Party";
                                     }
                                 }
                                 else
@@ -495,41 +495,41 @@ namespace QBNeedles
                                     if (!string.IsNullOrEmpty(pendingName.NameExternalLink.ExternalObjectId))
                                     {
                                         if (pendingName.NameExternalLink.LinkType == (int)Needles.LinkType.Customer)
-                                            nam.Type = "Party";
+                                            nameView.Type = "Party";
                                         else if (pendingName.NameExternalLink.LinkType == (int)Needles.LinkType.Vendor)
-                                            nam.Type = "Provider";
+                                            nameView.Type = "Provider";
                                         // The external id counts as the accounting list id only
                                         // when the link belongs to the connected company, matched
                                         // by company name.
                                         if (pendingName.NameExternalLink.ExtProgramId == Common.Settings.QBCompanyName)
-                                            nam.QBListID = pendingName.NameExternalLink.ExternalObjectId;
+                                            nameView.QBListID = pendingName.NameExternalLink.ExternalObjectId;
                                     }
                                 }
                                 // Uses the default address, then the first listed address, and
                                 // otherwise null.
-                                Needles.MdlAddress address = n.DefaultAddress != null ? n.DefaultAddress : ((n.Addresses != null && n.Addresses.Count() > 0) ? n.Addresses[0] : null);
+                                Needles.MdlAddress address = party.DefaultAddress != null ? party.DefaultAddress : ((party.Addresses != null && party.Addresses.Count() > 0) ? party.Addresses[0] : null);
                                // For a person the company comes from the address, or "" when there
                                // is no address. For anything else the name itself, last-first, is
                                // used as the company.
-                               if (n.IsPerson)
+                               if (party.IsPerson)
                             {
-                               nam.CompanyName = address!=null ? Convert.ToString(address.Company) : "";
+                               nameView.CompanyName = address!=null ? Convert.ToString(address.Company) : "";
                             }
                             else
                             {
-                                nam.CompanyName = n.LastFirstFullName;
+                                nameView.CompanyName = party.LastFirstFullName;
                             }
                             if (address != null)
                             {
                                 // Each non-empty line is added with a leading space. For example,
                                 // Address1 "A" and Address2 "B" give " A B".
-                                nam.Address += string.IsNullOrEmpty(address.Address1) ? "" : " " + address.Address1;
-                                nam.Address += string.IsNullOrEmpty(address.Address2) ? "" : " " + address.Address2;
-                                nam.City = address.City;
-                                nam.State = address.State;
-                                nam.ZipCode = address.Zipcode;
+                                nameView.Address += string.IsNullOrEmpty(address.Address1) ? "" : " " + address.Address1;
+                                nameView.Address += string.IsNullOrEmpty(address.Address2) ? "" : " " + address.Address2;
+                                nameView.City = address.City;
+                                nameView.State = address.State;
+                                nameView.ZipCode = address.Zipcode;
                             }
-                            lstNames.Add(nam);
+                            lstNames.Add(nameView);
                     }
                 }
                 grdName.DataSource = lstNames;
